@@ -25,6 +25,8 @@ namespace UnityEngine
             Commands["key"] = a => Key((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true));
             Commands["net"] = a => Application.internetReachability = a[1] == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
             Commands["show"] = a => { foreach (var line in Show()) Print(line); };
+            Physics.Init();
+            UIHost.Init();
         }
 
         public static void Print(string line)

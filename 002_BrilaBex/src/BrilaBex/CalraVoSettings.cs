@@ -55,5 +55,6 @@ namespace BrilaBex
     [Header("Cross promo")]
     [Tooltip("Delay between cross promo banner renewal")]
     public float crossPromoBannerRefreshRate = 30f;
+    public string crossPromoListUrl;
   }
 }

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Boots a start's scene on a fresh engine, with PlayerPrefs in a new temporary folder.
+/// </summary>
+public static class TestHost
+{
+    public static string NewDataFolder()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dir);
+        return dir;
+    }
+
+    public static void Boot(Action register, string scene, bool newData = true)
+    {
+        Host.Reset();
+        Host.Echo = false;
+        if (newData) NewDataFolder();
+        register();
+        Host.Boot(scene);
+    }
+
+    public static void Run(params string[] commands)
+    {
+        foreach (var c in commands) Host.Execute(c);
+    }
+}
