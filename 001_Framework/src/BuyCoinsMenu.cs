@@ -4,9 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using BrilaBex;
-using Framework.Services;
 using TMPro;
-using Framework.Base;
 
 /// <summary>
 /// Coin pack menu: fills in the four pack labels and closes on Escape or Close.

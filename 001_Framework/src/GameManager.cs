@@ -1,7 +1,6 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using Framework.Audio;
 using Framework.Mobile;
-using Framework.UI.PopupWithStack;
 using Framework.Utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,5 +1,4 @@
 using Assets.SimpleAndroidNotifications;
-using Framework.Invoke;
 using Framework.UI;
 using Framework.Localization;
 using Framework.States;

@@ -5,7 +5,6 @@ using Framework.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Framework.Audio;
-using Framework.Base;
 using Beebyte.Obfuscator;
 using BrilaBex;
 using SNLibrary;

@@ -1,4 +1,3 @@
-using CodeStage.AntiCheat.Examples;
 using UnityEngine;
 
 /// <summary>

@@ -1,8 +1,5 @@
-using BestHTTP;
 using CodeStage.AntiCheat.ObscuredTypes;
-using CodeStage.AntiCheat.Storage;
 using Framework.Mobile;
-using Framework.UI.PopupWithStack;
 using Framework.Utils;
 using UnityEngine;
 

@@ -1,3 +1,4 @@
+using Framework.Audio;
 using Framework.States;
 using Framework.Utils;
 using UnityEngine;

@@ -220,6 +220,8 @@ namespace DG.Tweening
         {
             if (_runner == null)
             {
+                // A new runner means a new engine run (the host was reset): earlier tweens are gone with it.
+                _tweens.Clear();
                 GameObject go = new GameObject("[DOTween]");
                 _runner = go.AddComponent<DOTweenRunner>();
                 UnityEngine.Object.DontDestroyOnLoad(go);

@@ -2,7 +2,6 @@ using System;
 using Framework.Utils;
 using Framework.Localization;
 using UnityEngine;
-using Framework.Coroutines;
 using Beebyte.Obfuscator;
 
 namespace SNLibrary

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SNLibrary.Secure;
 using UnityEngine;
 using Sirenix.OdinInspector;
+using Sirenix.Serialization;
 
 #if UNITY_EDITOR
 using UnityEditor;

@@ -25,8 +25,12 @@ namespace UnityEngine
 
         static void RefreshCanvases()
         {
-            foreach (CanvasScaler s in Engine.FindLive(typeof(CanvasScaler), false).ToArray()) s.Handle();
-            foreach (Canvas c in Engine.FindLive(typeof(Canvas), false).ToArray()) c.Refresh();
+            foreach (Canvas c in Engine.FindLive(typeof(Canvas), false).ToArray())
+            {
+                var scaler = c.GetComponent<CanvasScaler>();
+                if (scaler != null && scaler.enabled) scaler.Handle();
+                c.Refresh();
+            }
         }
 
         internal static string Quote(string text) { return "\"" + text.Replace("\n", "\\n") + "\""; }

@@ -4,7 +4,6 @@ using Framework.Utils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Animations;
 using UnityEngine.Audio;
 
 namespace Framework.Audio

@@ -26,7 +26,7 @@ namespace Framework.UI
         /// With no canvas given, uses whichever Canvas FindObjectOfType returns; throws if the
         /// scene has none.
         /// </summary>
-        public static FullScreenFader Create(Color color, float alpha, Canvas canvas = null)
+        public static FullScreenFader Create(Color color, float alpha = 1, Canvas canvas = null)
         {
             GameObject go = new GameObject("FullScreenFader");
             FullScreenFader fader = go.AddComponent<FullScreenFader>();

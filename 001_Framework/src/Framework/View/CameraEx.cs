@@ -4,6 +4,7 @@ using UnityEngine.SceneManagement;
 
 namespace Framework.View
 {
+	using Math = System.Math; // Framework.Math would otherwise hide System.Math here.
 	/// <summary>
 	/// Runs in edit mode too, so fit size and visible rect update in the editor; the singleton is
 	/// only assigned while playing.

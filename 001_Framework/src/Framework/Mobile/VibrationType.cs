@@ -1,0 +1,9 @@
+namespace Framework.Mobile
+{
+    public enum VibrationType
+    {
+        ImpactLight,
+        ImpactHeavy,
+        NotificationError
+    }
+}
