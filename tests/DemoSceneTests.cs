@@ -1,3 +1,4 @@
+extern alias Toolkit;
 using UnityEngine;
 using Xunit;
 
@@ -11,7 +12,7 @@ public class DemoSceneTests
 
         TestHost.Run("gui Play");
 
-        Assert.NotNull(Host.Find("MainMenu").GetComponent<PlayGame>());
+        Assert.NotNull(Host.Find("MainMenu").GetComponent<Toolkit::PlayGame>());
         Assert.Contains(Host.Output, line => line.StartsWith("[PlayGame] "));
         Assert.Empty(Host.Exceptions);
     }

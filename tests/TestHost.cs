@@ -27,6 +27,16 @@ public static class TestHost
         Host.Boot(scene);
     }
 
+    // Clears static fields that live as long as the process, as a new run of the program would have them.
+    public static void ForgetStatics(Type type, params string[] fields)
+    {
+        foreach (var name in fields)
+        {
+            var field = type.GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+        }
+    }
+
     public static void Run(params string[] commands)
     {
         foreach (var c in commands) Host.Execute(c);

@@ -54,6 +54,7 @@ namespace UnityEngine
         internal static void ResetAll()
         {
             foreach (var go in AllObjects.ToArray()) if (!go._destroyed && go.transform.parent == null) DestroyNow(go);
+            foreach (var asset in Assets) asset._destroyed = true;
             AllObjects.Clear(); Assets.Clear(); _components.Clear(); _sorted = null; _pendingWake.Clear(); _coroutines.Clear();
             _destroyQueue.Clear(); _timedDestroys.Clear(); SceneBuilders.Clear();
             ActiveScene = new SceneData { name = "", path = "", buildIndex = -1 };

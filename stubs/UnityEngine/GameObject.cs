@@ -216,6 +216,7 @@ namespace UnityEngine
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             so.name = "";
+            Engine.Assets.Add(so);
             Engine.Send(so, "Awake", null);
             Engine.Send(so, "OnEnable", null);
             return so;

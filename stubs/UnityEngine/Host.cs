@@ -68,7 +68,10 @@ namespace UnityEngine
         {
             QuitRequested = false;
             Engine.LoadSceneNow(scene);
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == typeof(Host).Assembly.GetName().Name)))
+            // The build holds the start's assembly and what it references, as a player holds only its own scripts.
+            var build = new List<Assembly>();
+            Collect(Engine.SceneBuilders[scene].Method.Module.Assembly, build);
+            foreach (var asm in build)
                 foreach (var type in SafeTypes(asm))
                     foreach (var m in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null)
@@ -76,6 +79,17 @@ namespace UnityEngine
                             try { m.Invoke(null, null); }
                             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
                         }
+        }
+
+        static void Collect(Assembly asm, List<Assembly> build)
+        {
+            if (build.Contains(asm) || asm.GetName().Name.StartsWith("System") || asm.GetName().Name.StartsWith("Microsoft")) return;
+            build.Add(asm);
+            foreach (var name in asm.GetReferencedAssemblies())
+            {
+                try { Collect(Assembly.Load(name), build); }
+                catch (System.IO.IOException) {}
+            }
         }
 
         static Type[] SafeTypes(Assembly asm)
@@ -159,6 +173,7 @@ namespace UnityEngine
         public static void Reset()
         {
             Engine.ResetAll();
+            foreach (var asset in Resources.Registered.Values) asset._destroyed = true;
             Resources.Registered.Clear();
             PlayerPrefs.Forget();
             Input.KeysDown.Clear();

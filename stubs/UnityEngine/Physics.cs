@@ -155,17 +155,18 @@ namespace UnityEngine
         internal void Follow()
         {
             var body = GetComponent<Rigidbody>();
-            if (body == null || connectedBody == null) return;
-            var other = connectedBody.transform;
+            if (body == null) return;
+            // Without a connected body the joint holds its body where it is in the world.
+            var other = connectedBody ? connectedBody.transform : null;
             if (!_bound)
             {
                 _bound = true;
-                _offset = other.InverseTransformPoint(body.position);
-                _relative = Quaternion.Inverse(other.rotation) * body.rotation;
+                _offset = other ? other.InverseTransformPoint(body.position) : body.position;
+                _relative = other ? Quaternion.Inverse(other.rotation) * body.rotation : body.rotation;
             }
-            body.position = other.TransformPoint(_offset);
-            body.rotation = other.rotation * _relative;
-            body.velocity = connectedBody.velocity;
+            body.position = other ? other.TransformPoint(_offset) : _offset;
+            body.rotation = other ? other.rotation * _relative : _relative;
+            body.velocity = connectedBody ? connectedBody.velocity : Vector3.zero;
         }
     }
 

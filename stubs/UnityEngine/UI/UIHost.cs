@@ -94,14 +94,16 @@ namespace UnityEngine
             if (phase == TouchPhase.Ended) _touching = false;
             Input.Touches.Clear();
             Input.Touches.Add(new Touch { fingerId = 0, position = pos, rawPosition = pos, deltaPosition = data.delta, deltaTime = Engine.FrameLength, tapCount = 1, phase = phase });
-            try
+            // As Unity's event system, the handler runs inside the touch's frame (before Update), so Time.frameCount matches.
+            System.Action send = () =>
             {
                 if (phase == TouchPhase.Began) ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
                 else if (phase == TouchPhase.Moved) ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.dragHandler);
                 else ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
-                Host.Frame();
-            }
-            finally { Input.Touches.Clear(); }
+            };
+            Engine.BeforeUpdate += send;
+            try { Host.Frame(); }
+            finally { Engine.BeforeUpdate -= send; Input.Touches.Clear(); }
         }
     }
 }
