@@ -30,6 +30,26 @@ public static class GameHost
         Host.Wait(1.5f);
     }
 
+    // Aims as a player would: drags the joystick so the player's spear leaves at the angle (radians from +x) with the
+    // speed that carries its tip (0.55 ahead of the spear's origin, turning with its velocity) to the target.
+    public static void ThrowAt(Vector3 target, float angle)
+    {
+        var thrower = GameManager.main.player.thrower;
+        float bone = angle + (thrower.transform.localRotation.y > 0 ? 1 : -1) * Mathf.PI / 2;
+        var start = thrower.transform.position + 0.35f * new Vector3(Mathf.Cos(bone), Mathf.Sin(bone));
+        float g = -Physics.gravity.y, c = Mathf.Cos(angle), speed = 0;
+        var aim = target;
+        for (int i = 0; i < 4; i++)
+        {
+            float dx = aim.x - start.x, dy = aim.y - start.y;
+            speed = Mathf.Sqrt(g * dx * dx / (2 * c * c * (dx * Mathf.Tan(angle) - dy)));
+            float t = dx / (speed * c);
+            aim = target - 0.55f * new Vector3(speed * c, speed * Mathf.Sin(angle) - g * t).normalized;
+        }
+        float distance = (speed - Consts.MIN_THROW_POWER) / (Consts.MAX_THROW_POWER - Consts.MIN_THROW_POWER) * 150;
+        Throw(960, 540, -c * distance, -Mathf.Sin(angle) * distance);
+    }
+
     // Pulls the joystick from the screen point (x, y) by (dx, dy) and lets go.
     public static void Throw(float x, float y, float dx, float dy)
     {

@@ -104,7 +104,7 @@ public static class GameStart
         settings.globalSettings = new SocialSettings.GlobalSettings();
         settings.activeModulesDefinition = new List<SocialModuleDefinition>
         {
-            Module(typeof(ScoreModule), new ScoreModule(), new ScoreModuleGooglePlay()),
+            Module(typeof(ScoreModule), new ScoreModule(), new ScoreModuleGooglePlay { leaderboardId = "best_scores" }),
             Module(typeof(InitializationDataModule), new InitializationDataModule(), null)
         };
         return settings;
@@ -427,16 +427,17 @@ public static class GameStart
         // The throw animation's event releases the spear.
         animator.AddEvent("throw", "AnimEventThrow", 0.2f);
 
+        // Both arms are behind the body (local +x; the thrower faces -x unless mirrored), the spear hand raised.
         thrower.leftLegT = Limb(go, "left_leg_t", new Vector2(0.1f, -0.4f), new Vector2(0.12f, 0.3f), 25);
         thrower.leftLegB = Limb(go, "left_leg_b", new Vector2(0.1f, -0.68f), new Vector2(0.1f, 0.25f), 25);
         thrower.rightLegT = Limb(go, "right_leg_t", new Vector2(-0.1f, -0.4f), new Vector2(0.12f, 0.3f), 25);
         thrower.rightLegB = Limb(go, "right_leg_b", new Vector2(-0.1f, -0.68f), new Vector2(0.1f, 0.25f), 25);
         thrower.body = Limb(go, "body", new Vector2(0, 0), new Vector2(0.35f, 0.5f), 50);
         thrower.head = Limb(go, "head", new Vector2(0, 0.45f), new Vector2(0.36f, 0.36f), 100);
-        thrower.lefthandT = Limb(go, "left_hand_t", new Vector2(0.22f, 0.1f), new Vector2(0.1f, 0.25f), 25);
-        thrower.leftHandB = Limb(go, "left_hand_b", new Vector2(0.3f, -0.12f), new Vector2(0.1f, 0.25f), 25);
-        thrower.rightHandT = Limb(go, "right_hand_t", new Vector2(-0.22f, 0.1f), new Vector2(0.1f, 0.25f), 25);
-        thrower.rightHandB = Limb(go, "right_hand_b", new Vector2(-0.3f, -0.12f), new Vector2(0.1f, 0.25f), 25);
+        thrower.lefthandT = Limb(go, "left_hand_t", new Vector2(0.22f, -0.05f), new Vector2(0.1f, 0.25f), 25);
+        thrower.leftHandB = Limb(go, "left_hand_b", new Vector2(0.3f, -0.22f), new Vector2(0.1f, 0.25f), 25);
+        thrower.rightHandT = Limb(go, "right_hand_t", new Vector2(0.22f, 0.15f), new Vector2(0.1f, 0.25f), 25);
+        thrower.rightHandB = Limb(go, "right_hand_b", new Vector2(0.3f, 0.35f), new Vector2(0.1f, 0.25f), 25);
 
         // The thrower's origin is its hip. The aiming bone starts there and points up at rest; the IK turns it
         // toward the view target, 2 units from the origin.

@@ -155,6 +155,7 @@ public class GameManager : MonoBehaviour
         _scoreManager.bestScore.Value = SN.Module<ScoreModule>().GetBestScore();
 
         _started = true;
+        _gameOver = false;
         // Fetched here rather than in Awake; ClearAll and OnGameOver use it and assume StartPlay
         // has run.
         _bonusManager = GetComponent<BonusManager>();

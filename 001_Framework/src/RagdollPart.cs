@@ -25,7 +25,7 @@ public class RagdollPart : DamageableSurface
         // Keeps the arrow from colliding with this body again after the hit.
         _owner.IgnoreCollisionWith(projectileCollider);
 
-        ParticleFx.inst.AddBloodParticles(point, Vector2Utils.Angle(-projectileVelocity) * Mathf.Rad2Deg);
+        ParticleFx.inst.AddBloodParticles(point, Vector2Utils.Angle(-projectileVelocity));
 
         _owner.OnGotDamage(point, projectileVelocity, this, thisCollider);
         // The impulse equals the cached arrow velocity, so faster arrows push harder.

@@ -45,15 +45,11 @@ public class Tower: MonoBehaviour
     }
 
     /// <summary>
-    /// Ignored entirely for the player tower, and once at 0 so death is dispatched only once; hit
-    /// points are clamped to 0 before the bar tweens, e.g. 100 minus 30 tweens the bar to 0.7 over
-    /// 0.3 s.
+    /// Ignored once at 0 so death is dispatched only once; hit points are clamped to 0 before the
+    /// bar tweens, e.g. 100 minus 30 tweens the bar to 0.7 over 0.3 s.
     /// </summary>
     public void Hit(float hp)
     {
-        if(isPlayer)
-            return;
-        
         if (_hitPoints <= 0)
         {
             return;

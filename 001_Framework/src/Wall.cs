@@ -9,6 +9,6 @@ public class Wall: DamageableSurface
     /// </summary>
     public override void OnDamage(Vector3 point, Vector3 projectileVelocity, Collider projectileCollider, Collider thisCollider)
     {
-        ParticleFx.inst.AddDebrisParticles(point,  Vector2Utils.Angle(-projectileVelocity) * Mathf.Rad2Deg);
+        ParticleFx.inst.AddDebrisParticles(point,  Vector2Utils.Angle(-projectileVelocity));
     }
 }

@@ -224,8 +224,8 @@ namespace Framework.Localization
 						if(occurs > 0)
 						{
 							// Ids used in several sheets get the sheet name appended, e.g. "play"
-							// in sheet "Menu" becomes "play_Menu". The sheet name keeps its case.
-							idEntry.id = idEntry.id + '_' + idEntry.category;
+							// in sheet "Menu" becomes "play_menu", lowercased as GetString looks it up.
+							idEntry.id = idEntry.id + '_' + idEntry.category.ToLower();
 						}
 					}
 					

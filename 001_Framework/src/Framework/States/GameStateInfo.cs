@@ -60,7 +60,7 @@ namespace Framework.States
         {
             // Copies only the reference to _data, so the new view shares state with the original
             // rather than cloning it.
-            return new GameStateInfo<T> { _data = left._data };
+            return left == null ? null : new GameStateInfo<T> { _data = left._data };
         }
     }
 

@@ -331,12 +331,11 @@ namespace Framework.States
 			if (_statesMap.TryGetValue(stateType, out stateDefinition))
 			{
 				// Only the last queued command is compared, so A, B, A is allowed even when
-				// duplicates are off. That command is assumed to be a push; a queued pop has no
-				// definition and would throw here.
+				// duplicates are off; a queued pop never counts as a repeat.
 				if (_commandsQueue.Count > 0 && !stateDefinition.allowPushMultipleSameInstancesInTheQueue)
 				{
 					StateCommand lastCommand = _commandsQueue.Last.Value;
-					if (lastCommand.stateDefinition.stateScript.SystemType == stateType)
+					if (!lastCommand.popCommand && lastCommand.stateDefinition.stateScript.SystemType == stateType)
 					{
 						Debug.Log($"[{nameof(GameStateManager)}] Push multiple instances in the row of the state {stateType} is not allowed. Ignore Push command and return NULL GameStateInfo");
 						return null;
@@ -364,9 +363,8 @@ namespace Framework.States
 		/// </summary>
 		public GameStateInfo<T> PushState<T>() where T : GameState
 		{
-			// Throws InvalidCastException, since a GameStateInfo<GameState> is never a
-			// GameStateInfo<T> unless T is GameState, and a null ignored-push result comes back as
-			// null.
+			// The cast goes through GameStateInfo<T>'s conversion: a view sharing the same info, or
+			// null for an ignored push.
 			return (GameStateInfo<T>)PushState(typeof(T));
 		}
 
