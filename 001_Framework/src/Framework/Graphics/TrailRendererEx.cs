@@ -315,8 +315,8 @@ namespace Framework.Graphics
         }
         public bool IsEmpty()
         {
-            return _trails.Count > 0 ||
-                (_currentTrail != null && _currentTrail.sections.Count > 0);
+            return !(_trails.Count > 0 ||
+                (_currentTrail != null && _currentTrail.sections.Count > 0));
         }
         private void Awake()
         {

@@ -224,7 +224,7 @@ namespace Framework.UI
             
             if (keepDefaultSpacing == false && Glg.constraintCount != 1)
             {
-                float newSpacingY = (availableHeight - (cellHeight * Glg.constraintCount)) / (Glg.constraintCount - 1);
+                float newSpacingY = (availableHeight - (cellWidth * Glg.constraintCount)) / (Glg.constraintCount - 1);
 
                 var sz = Glg.spacing;
                 sz.y = newSpacingY;

@@ -185,6 +185,7 @@ namespace Framework.UI
                     }
                     else
                     {
+                        streakLength = FindStreakLength(0);
                         _lengthBetweenGapsNormalized.Add(0);
                     }
                 }
