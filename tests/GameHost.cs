@@ -13,7 +13,9 @@ public static class GameHost
     public static void Boot(bool answerConsent = true, bool newData = true, System.Action configure = null)
     {
         TestHost.ForgetStatics(typeof(SN), "_manager", "_settings");
-        TestHost.ForgetStatics(typeof(Toolkit::BrilaBex.CalraVo), "_isInitialized");
+        var calraVo = typeof(Toolkit::BrilaBex.CalraVo);
+        TestHost.ForgetStatics(calraVo, "_isInitialized", "OnInitializationComplete", "OnInternetConnect", "<Ads>k__BackingField", "<AppRater>k__BackingField");
+        TestHost.ForgetStatics(calraVo.Assembly.GetType("BrilaBex.InternalEvents"), "OnGamePlayed", "OnGameStarted", "onPremiumEnabled");
         TestHost.Boot(() => { GameStart.Register(); configure?.Invoke(); }, GameStart.ScenePath, newData);
         Host.Wait(1);
         if (answerConsent)
@@ -21,6 +23,12 @@ public static class GameHost
             TestHost.Run("click " + Popup + "AgePanel/AgeToggle", "click " + Popup + "ConsentToggle", "click " + Popup + "PlayButton");
             Host.Wait(0.5f);
         }
+    }
+
+    public static void WaitUntil(System.Func<bool> condition, float seconds)
+    {
+        for (float t = 0; t < seconds && !condition(); t += 0.1f) Host.Wait(0.1f);
+        Xunit.Assert.True(condition());
     }
 
     // Starts a round from the main menu and waits until the joystick takes input.

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Framework.States;
 using SNLibrary;
@@ -15,12 +14,6 @@ public class GameOverTests
 
     static string Text(string path) { return Host.Find(path).GetComponent<TextMeshProUGUI>().text; }
 
-    static void WaitUntil(Func<bool> condition, float seconds)
-    {
-        for (float t = 0; t < seconds && !condition(); t += 0.1f) Host.Wait(0.1f);
-        Assert.True(condition());
-    }
-
     [Fact]
     public void WhenTheEnemyKillsThePlayerTheRoundStopsAndTheMenuComesASecondLater()
     {
@@ -29,7 +22,7 @@ public class GameOverTests
         var game = GameManager.main;
         var enemy = UnityEngine.Object.FindObjectsOfType<Tower>().Single(t => !t.isPlayer);
 
-        WaitUntil(() => game.GameOver, 60);
+        GameHost.WaitUntil(() => game.GameOver, 60);
         Assert.False(game.player.thrower.Alive);
         Assert.True(enemy.thrower.gameOver);
         Assert.False(game.controlJoystick.enabled);
@@ -49,7 +42,7 @@ public class GameOverTests
         GameHost.Play();
         var enemy = UnityEngine.Object.FindObjectsOfType<Tower>().Single(t => !t.isPlayer);
         GameHost.ThrowAt(enemy.thrower.head.position, 150 * Mathf.Deg2Rad);
-        WaitUntil(() => GameManager.main.GameOver, 60);
+        GameHost.WaitUntil(() => GameManager.main.GameOver, 60);
         Host.Wait(1.1f);
 
         Assert.Equal("BEST: 1", Text(Menu + "BestScore"));
@@ -110,7 +103,7 @@ public class GameOverTests
     {
         GameHost.Boot();
         GameHost.Play();
-        WaitUntil(() => GameManager.main.GameOver, 60);
+        GameHost.WaitUntil(() => GameManager.main.GameOver, 60);
         Host.Wait(1.1f);
         TestHost.Run("click " + Menu + "Play");
         Host.Wait(1.5f);

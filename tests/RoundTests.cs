@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -13,12 +12,6 @@ public class RoundTests
     static bool Playing(string clip)
     {
         return UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(s => s.clip != null && s.clip.name == clip && s.isPlaying);
-    }
-
-    static void WaitUntil(Func<bool> condition, float seconds)
-    {
-        for (float t = 0; t < seconds && !condition(); t += 0.1f) Host.Wait(0.1f);
-        Assert.True(condition());
     }
 
     [Fact]
@@ -104,7 +97,7 @@ public class RoundTests
         var body = enemy.thrower.body;
 
         GameHost.ThrowAt(body.position, 150 * Mathf.Deg2Rad);
-        WaitUntil(() => enemy.Hp < 100, 2);
+        GameHost.WaitUntil(() => enemy.Hp < 100, 2);
         Host.Wait(0.3f);
         Assert.Equal(0.5f, enemy.hpBar.Value, 2);
         Assert.Equal(1, ParticleFx.inst.blood.PlayCount);
@@ -112,7 +105,7 @@ public class RoundTests
         Assert.Equal(body, stuck.connectedBody);
 
         GameHost.ThrowAt(body.position, 150 * Mathf.Deg2Rad);
-        WaitUntil(() => !enemy.thrower.Alive, 2);
+        GameHost.WaitUntil(() => !enemy.thrower.Alive, 2);
         Assert.Equal(1, GameManager.main.ScoresManager.score.Value);
         Assert.Equal(1, ParticleFx.inst.death.PlayCount);
         Assert.False(body.isKinematic);
@@ -138,7 +131,7 @@ public class RoundTests
         var enemy = Enemy;
 
         GameHost.ThrowAt(enemy.thrower.head.position, 150 * Mathf.Deg2Rad);
-        WaitUntil(() => !enemy.thrower.Alive, 2);
+        GameHost.WaitUntil(() => !enemy.thrower.Alive, 2);
         Assert.Equal(1, ParticleFx.inst.headshot.PlayCount);
         Assert.Contains("[Vibration] ImpactHeavy", Host.Output);
         Assert.False(Playing("headshot"));
@@ -155,7 +148,7 @@ public class RoundTests
         var enemy = Enemy;
 
         GameHost.ThrowAt(enemy.thrower.head.position, 150 * Mathf.Deg2Rad);
-        WaitUntil(() => !enemy.thrower.Alive, 2);
+        GameHost.WaitUntil(() => !enemy.thrower.Alive, 2);
         Host.Wait(1.6f);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<AiController>());
         Host.Wait(0.3f);
@@ -174,7 +167,7 @@ public class RoundTests
         GameHost.Play();
         var player = GameManager.main.player;
 
-        WaitUntil(() => player.Hp < 100, 20);
+        GameHost.WaitUntil(() => player.Hp < 100, 20);
         Assert.Contains("[Vibration] ImpactLight", Host.Output);
         Assert.Contains("throw", Enemy.thrower.GetComponent<Animator>().Triggers);
         Host.Wait(0.3f);
@@ -189,10 +182,10 @@ public class RoundTests
         GameHost.Play();
         var player = GameManager.main.player;
 
-        WaitUntil(() => player.Hp < 100 && UnityEngine.Object.FindObjectOfType<HpBonus>() != null, 20);
+        GameHost.WaitUntil(() => player.Hp < 100 && UnityEngine.Object.FindObjectOfType<HpBonus>() != null, 20);
         var bonus = UnityEngine.Object.FindObjectOfType<HpBonus>();
         GameHost.ThrowAt(bonus.transform.position, 200 * Mathf.Deg2Rad);
-        WaitUntil(() => bonus == null, 2);
+        GameHost.WaitUntil(() => bonus == null, 2);
         Assert.Equal(100, player.Hp);
         Assert.Equal(1, ParticleFx.inst.heal.PlayCount);
         Assert.True(Playing("heal"));
@@ -207,7 +200,7 @@ public class RoundTests
         var spear = GameManager.main.player.thrower.javelinAttachPoint.GetComponentInChildren<Bow>();
 
         GameHost.ThrowAt(new Vector3(1, -3.1f), 220 * Mathf.Deg2Rad);
-        WaitUntil(() => ParticleFx.inst.debris.PlayCount == 1, 2);
+        GameHost.WaitUntil(() => ParticleFx.inst.debris.PlayCount == 1, 2);
         Host.Wait(2.9f);
         Assert.True(spear != null);
         Host.Wait(0.5f);

@@ -204,7 +204,7 @@ namespace BrilaBex {
 
                     StartCoroutine(
                         LoadAndCacheFile(
-                            "https://" + _adInfo.gif,
+                            _adInfo.gif,
                             () => {
                                 ClearAdHolders();
 
