@@ -9,10 +9,8 @@ namespace UnityEngine
     public class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() { height = 8; } public SpaceAttribute(float height) { this.height = height; } }
     public class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
     public class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    public class TextAreaAttribute : PropertyAttribute {}
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute {}
     public sealed class ExecuteInEditMode : Attribute {}
-    public sealed class ExecuteAlways : Attribute {}
     public sealed class DisallowMultipleComponent : Attribute {}
     public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) {} public AddComponentMenu(string menuName, int order) {} }
     public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }

@@ -25,7 +25,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction {}
-    public sealed class WaitForFixedUpdate : YieldInstruction {}
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -71,8 +70,6 @@ namespace UnityEngine
     {
         internal bool _done;
         public bool isDone { get { return _done; } }
-        public float progress { get { return _done ? 1 : 0; } }
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
 
         internal void Complete()

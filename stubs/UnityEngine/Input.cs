@@ -36,18 +36,14 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) { return KeysDown.Contains(key); }
         public static bool GetKey(KeyCode key) { return KeysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
         public static float GetAxis(string axisName) { Check(axisName); return 0; }
         public static float GetAxisRaw(string axisName) { Check(axisName); return 0; }
         public static bool GetButton(string buttonName) { Check(buttonName); return false; }
         public static bool GetButtonDown(string buttonName) { Check(buttonName); return false; }
         public static bool GetButtonUp(string buttonName) { Check(buttonName); return false; }
         public static Touch[] touches { get { return Touches.ToArray(); } }
-        public static int touchCount { get { return Touches.Count; } }
         public static Touch GetTouch(int index) { return Touches[index]; }
-        public static bool multiTouchEnabled { get; set; } = true;
         public static DeviceOrientation deviceOrientation { get { return Screen.width > Screen.height ? DeviceOrientation.LandscapeLeft : DeviceOrientation.Portrait; } }
-        public static Vector3 mousePosition { get; internal set; }
 
         static void Check(string name)
         {

@@ -8,6 +8,5 @@ namespace UnityEngine
         static readonly JsonSerializerOptions _options = new JsonSerializerOptions { IncludeFields = true };
 
         public static T FromJson<T>(string json) { return JsonSerializer.Deserialize<T>(json, _options); }
-        public static string ToJson(object obj) { return JsonSerializer.Serialize(obj, obj.GetType(), _options); }
     }
 }

@@ -21,7 +21,6 @@ namespace UnityEngine
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
-        public void MovePosition(Vector3 p) { position = p; }
         public void MoveRotation(Quaternion r) { rotation = r; }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
@@ -130,17 +129,14 @@ namespace UnityEngine
     public class Collision
     {
         public Collider collider { get; internal set; }
-        public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
         public GameObject gameObject { get { return collider.gameObject; } }
         public Transform transform { get { return collider.transform; } }
         public Vector3 relativeVelocity { get; internal set; }
         public ContactPoint[] contacts { get; internal set; }
-        public int contactCount { get { return contacts.Length; } }
-        public ContactPoint GetContact(int index) { return contacts[index]; }
     }
 
     public struct JointSpring { public float spring; public float damper; public float targetPosition; }
-    public struct JointLimits { public float min; public float max; public float bounciness; }
+    public struct JointLimits { public float min; public float max; }
 
     public class Joint : Component
     {
@@ -172,7 +168,7 @@ namespace UnityEngine
 
     public class HingeJoint : Joint
     {
-        public bool useLimits, useSpring, useMotor;
+        public bool useLimits, useSpring;
         public JointSpring spring;
         public JointLimits limits;
     }
@@ -190,7 +186,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
         public static int NameToLayer(string layerName) { return Array.IndexOf(_names, layerName); }
-        public static string LayerToName(int layer) { return _names[layer] ?? ""; }
 
         // The project's layer settings: the start names its own layers (stand-in only).
         public static void Define(int layer, string layerName) { _names[layer] = layerName; }
@@ -221,8 +216,6 @@ namespace UnityEngine
         {
             _ignoredLayers[layer1, layer2] = _ignoredLayers[layer2, layer1] = ignore;
         }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return _ignoredLayers[layer1, layer2]; }
 
         static bool Live(Component c) { return c && c.gameObject.IsLive && c.gameObject.activeInHierarchy; }
 

@@ -18,7 +18,6 @@ namespace UnityEngine
         public static float fixedTime { get { return Engine.fixedTime; } }
         public static float fixedDeltaTime { get { return Engine.fixedDeltaTime; } set { Engine.fixedDeltaTime = value; } }
         public static float timeScale { get { return Engine.timeScale; } set { Engine.timeScale = value; } }
-        public static float timeSinceLevelLoad { get { return Engine.time - Engine.levelLoadTime; } }
         public static int frameCount { get { return Engine.frameCount; } }
     }
 
@@ -28,12 +27,10 @@ namespace UnityEngine
 
         public static void Log(object message) { Host.Print(Convert.ToString(message)); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Host.Print("[Warning] " + message); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Host.Print("[Error] " + message); }
         public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 
         public static void LogException(Exception exception)
         {
@@ -46,20 +43,16 @@ namespace UnityEngine
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
-    public enum SystemLanguage { English = 10, Russian = 30, Ukrainian = 38, Belarusian = 3, French = 14, German = 15, Spanish = 34, Chinese = 6, Korean = 23, Unknown = 43 }
 
     public static class Application
     {
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static string version { get; set; } = "1.0";
         public static string productName { get; set; } = "Game";
         public static string identifier { get; set; } = "com.example.game";
         public static string absoluteURL { get; set; } = "";
         public static int targetFrameRate { get; set; } = -1;
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         // Settable from PERSISTENT_DATA_PATH (tests point it at a temporary folder).
@@ -116,14 +109,10 @@ namespace UnityEngine
         static string Unescape(string s) { return s.Replace("\\n", "\n").Replace("\\t", "\t").Replace("\\\\", "\\"); }
 
         public static void SetInt(string key, int value) { Values[key] = value.ToString(); }
-        public static void SetFloat(string key, float value) { Values[key] = value.ToString("R", System.Globalization.CultureInfo.InvariantCulture); }
         public static void SetString(string key, string value) { Values[key] = value; }
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out var v) && int.TryParse(v, out var i) ? i : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0) { return Values.TryGetValue(key, out var v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var f) ? f : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) ? v : defaultValue; }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
 
         public static void Save()
         {
@@ -188,14 +177,11 @@ namespace UnityEngine
         }
     }
 
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-
     public static class Screen
     {
         public static int width { get; internal set; } = 1080;
         public static int height { get; internal set; } = 1920;
         public static float dpi { get { return 420; } }
-        public static ScreenOrientation orientation { get { return width > height ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait; } set {} }
         public static bool fullScreen { get; set; } = true;
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
     }
@@ -215,7 +201,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex { get { return _data?.buildIndex ?? -1; } }
         public bool isLoaded { get { return _data != null && _data.isLoaded; } }
         public bool IsValid() { return _data != null; }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
 
         public GameObject[] GetRootGameObjects()
         {
@@ -226,17 +211,11 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        public static int sceneCount { get { return 1; } }
         public static Scene GetActiveScene() { return new Scene(Engine.ActiveScene); }
 
         public static Scene GetSceneByPath(string scenePath)
         {
             return Engine.ActiveScene.path == scenePath && Engine.ActiveScene.isLoaded ? new Scene(Engine.ActiveScene) : new Scene(null);
-        }
-
-        public static Scene GetSceneByName(string name)
-        {
-            return Engine.ActiveScene.name == name && Engine.ActiveScene.isLoaded ? new Scene(Engine.ActiveScene) : new Scene(null);
         }
 
         public static void LoadScene(string sceneName) { Engine.RequestScene(sceneName); }

@@ -46,12 +46,6 @@ namespace UnityEngine
             return ViewportToWorldPoint(new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z));
         }
 
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            var v = WorldToViewportPoint(p);
-            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
-        }
-
         // Starts on the near plane; parallel to forward for an orthographic camera, away from the eye otherwise.
         public Ray ScreenPointToRay(Vector3 p)
         {

@@ -89,8 +89,6 @@ namespace UnityEngine
         // Pixels are kept only once set or read, so large blank placeholders cost nothing. Row 0 is the bottom row.
         Color32[] Pixels { get { return _pixels ?? (_pixels = new Color32[_width * _height]); } }
 
-        public Color32[] GetPixels32() { return (Color32[])Pixels.Clone(); }
-
         public void SetPixels32(Color32[] colors)
         {
             if (colors.Length < _width * _height) throw new System.ArgumentException("Texture2D.SetPixels32: size of data to be filled was larger than array size.");

@@ -60,16 +60,13 @@ namespace UnityEngine.UI
     public class CanvasScaler : MonoBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
 
         ScaleMode _uiScaleMode;
         Vector2 _referenceResolution = new Vector2(800, 600);
-        ScreenMatchMode _screenMatchMode;
         float _matchWidthOrHeight;
 
         public ScaleMode uiScaleMode { get { return _uiScaleMode; } set { _uiScaleMode = value; Handle(); } }
         public Vector2 referenceResolution { get { return _referenceResolution; } set { _referenceResolution = value; Handle(); } }
-        public ScreenMatchMode screenMatchMode { get { return _screenMatchMode; } set { _screenMatchMode = value; Handle(); } }
         public float matchWidthOrHeight { get { return _matchWidthOrHeight; } set { _matchWidthOrHeight = value; Handle(); } }
 
         void OnEnable() { Handle(); }
@@ -84,9 +81,7 @@ namespace UnityEngine.UI
             if (_uiScaleMode == ScaleMode.ScaleWithScreenSize)
             {
                 float w = Screen.width / _referenceResolution.x, h = Screen.height / _referenceResolution.y;
-                if (_screenMatchMode == ScreenMatchMode.Expand) scale = Math.Min(w, h);
-                else if (_screenMatchMode == ScreenMatchMode.Shrink) scale = Math.Max(w, h);
-                else scale = (float)Math.Pow(2, Mathf.Lerp((float)Math.Log(w, 2), (float)Math.Log(h, 2), _matchWidthOrHeight));
+                scale = (float)Math.Pow(2, Mathf.Lerp((float)Math.Log(w, 2), (float)Math.Log(h, 2), _matchWidthOrHeight));
             }
             if (canvas.scaleFactor != scale) canvas.scaleFactor = scale;
         }
