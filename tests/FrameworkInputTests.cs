@@ -11,19 +11,11 @@ using InputManager = Framework.Input.InputManager;
 // Scenes built in code for the framework tests, and the helpers they share.
 static class Fw
 {
-    const string ScenePath = "Assets/Scenes/FrameworkTest.unity";
-
-    // The game's Startup runs on every boot: an empty states list keeps the open scene.
+    // On the default portrait screen.
     public static void Boot(Action build)
     {
         Host.SetScreen(1080, 1920);
-        TestHost.Boot(() =>
-        {
-            Host.RegisterScene(ScenePath, build);
-            var states = ScriptableObject.CreateInstance<GameStatesListSO>();
-            states.startupStateType = StartupStateType.CurrentEditorScene;
-            Host.RegisterAsset("GameStatesList", states);
-        }, ScenePath);
+        FwTest.Boot(build);
     }
 
     // A root overlay canvas whose scaler's reference is the default screen: canvas units are screen pixels.

@@ -109,7 +109,7 @@ public class FrameworkUtilsTests
         Assert.Null(Host.Find("Copy"));
 
         var (oldFirst, oldPersistent) = (first, persistent);
-        UnityEngine.SceneManagement.SceneManager.LoadScene("FrameworkTest");
+        UnityEngine.SceneManagement.SceneManager.LoadScene(FwTest.Scene);
         Host.Frame();
         Host.Frame();
         Assert.True(oldFirst == null);
