@@ -25,7 +25,8 @@ namespace UnityEngine
         static readonly List<Coroutine> _coroutines = new List<Coroutine>();
         static readonly List<Object> _destroyQueue = new List<Object>();
         static readonly List<KeyValuePair<Object, float>> _timedDestroys = new List<KeyValuePair<Object, float>>();
-        static readonly Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, bool), MethodInfo> _methods = new Dictionary<(Type, string, bool), MethodInfo>();
+        static readonly Dictionary<Type, int> _orders = new Dictionary<Type, int>();
         internal static readonly Dictionary<string, Action> SceneBuilders = new Dictionary<string, Action>();
 
         internal static SceneData ActiveScene = new SceneData { name = "", path = "", buildIndex = -1 };
@@ -66,6 +67,12 @@ namespace UnityEngine
 
         internal static int OrderOf(Type t)
         {
+            if (!_orders.TryGetValue(t, out var order)) _orders[t] = order = ReadOrder(t);
+            return order;
+        }
+
+        static int ReadOrder(Type t)
+        {
             foreach (var a in t.GetCustomAttributes(true))
             {
                 var at = a.GetType();
@@ -81,7 +88,7 @@ namespace UnityEngine
 
         static MethodInfo FindMethod(Type type, string name, bool withArg)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + withArg;
+            var key = (type, name, withArg);
             if (_methods.TryGetValue(key, out var cached)) return cached;
             MethodInfo found = null;
             for (var t = type; t != null && t != typeof(Object) && t != typeof(object) && found == null; t = t.BaseType)
@@ -510,13 +517,13 @@ namespace UnityEngine
                     if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     if (!IsEngineType(t) && !f.IsPublic && !f.GetCustomAttributes(true).Any(a => a is SerializeField || a.GetType().Name == "OdinSerializeAttribute")) continue;
                     object value;
-                    if (TryCopyValue(f.GetValue(src), f.FieldType, map, depth, out value)) f.SetValue(dst, value);
+                    if (TryCopyValue(f.GetValue(src), map, depth, out value)) f.SetValue(dst, value);
                     else if (IsEngineType(t)) f.SetValue(dst, f.GetValue(src));
                 }
             }
         }
 
-        static bool TryCopyValue(object v, Type declared, Dictionary<object, object> map, int depth, out object result)
+        static bool TryCopyValue(object v, Dictionary<object, object> map, int depth, out object result)
         {
             result = v;
             if (v == null) return true;
@@ -527,14 +534,14 @@ namespace UnityEngine
             if (v is Array arr)
             {
                 var copy = Array.CreateInstance(t.GetElementType(), arr.Length);
-                for (int i = 0; i < arr.Length; i++) { TryCopyValue(arr.GetValue(i), t.GetElementType(), map, depth + 1, out var e); copy.SetValue(e, i); }
+                for (int i = 0; i < arr.Length; i++) { TryCopyValue(arr.GetValue(i), map, depth + 1, out var e); copy.SetValue(e, i); }
                 result = copy;
                 return true;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(t);
-                foreach (var item in (IList)v) { TryCopyValue(item, null, map, depth + 1, out var e); list.Add(e); }
+                foreach (var item in (IList)v) { TryCopyValue(item, map, depth + 1, out var e); list.Add(e); }
                 result = list;
                 return true;
             }
