@@ -149,7 +149,7 @@ public static class GameStart
         Set(calraVo, "_crossPromoPopupPrefab", CrossPromoPopupPrefab());
 
         Go("FPSMeter", null).AddComponent<HudFPSMeter>();
-        BuildBackground();
+        var ground = BuildBackground();
         var particles = Go("ParticleFx", null).AddComponent<ParticleFx>();
         particles.blood = Particles("Blood", particles.transform);
         particles.debris = Particles("Debris", particles.transform);
@@ -173,12 +173,12 @@ public static class GameStart
         bonuses.hpBonusPrefab = HpBonusPrefab();
         var game = manager.AddComponent<GameManager>();
         game.towerPrefab = TowerPrefab();
-        game.groundWall = GameObject.Find("Background/GroundWall").transform;
+        game.groundWall = ground;
         game.controlJoystick = joystick;
         game.startPlay = Clip("start_play", 1);
     }
 
-    static void BuildBackground()
+    static Transform BuildBackground()
     {
         var root = Go("Background", null);
         var animator = root.AddComponent<BackgroundAnimator>();
@@ -223,6 +223,7 @@ public static class GameStart
         var clouds = Go("Clouds", null).AddComponent<CloudManager>();
         clouds.transform.position = new Vector3(0, 1.5f);
         clouds.cloudPrefabs = new[] { Art(200, 100), Art(300, 120) };
+        return ground.transform;
     }
 
     static void BuildLoadingMenu(Transform canvas)

@@ -51,10 +51,7 @@ namespace UnityEngine
         public static Object Instantiate(Object original) { return Engine.Instantiate(original, null, false, null); }
 
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
-        public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
         public static Object[] FindObjectsOfType(Type type) { return Engine.FindLive(type, false).ToArray(); }
     }
-
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 }
