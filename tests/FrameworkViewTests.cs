@@ -28,7 +28,7 @@ public class FrameworkViewTests : System.IDisposable
     }
 
     [Fact]
-    public void CameraFitsTheDesignZoomsAndGivesItsEdges()
+    public void CameraFitsTheDesignZoomsAndGivesAndSetsItsEdges()
     {
         CameraEx cam = null;
         Fw.Boot(() =>
@@ -55,6 +55,15 @@ public class FrameworkViewTests : System.IDisposable
         Assert.Equal(3 - 1.0125f, cam.Left, 4);
         Assert.Equal(1.8f, cam.Top, 4);
         Assert.Equal(-1.8f, cam.Bottom, 4);
+        cam.Left = 0;
+        Assert.Equal(0f, cam.Left, 4);
+        Assert.Equal(1.0125f, cam.transform.position.x, 4);
+        cam.Right = 5;
+        Assert.Equal(5f, cam.Right, 4);
+        cam.Top = 1;
+        Assert.Equal(1f, cam.Top, 4);
+        cam.Bottom = -2;
+        Assert.Equal(-2f, cam.Bottom, 4);
 
         Host.SetScreen(1920, 1080);
         Host.Frame();

@@ -144,6 +144,7 @@ namespace UnityEngine
         public Vector3 anchor, axis = Vector3.right, connectedAnchor;
         public bool autoConfigureConnectedAnchor = true, enableCollision, enablePreprocessing = true;
         internal bool _bound;
+        internal Transform _boundTo;
         internal Vector3 _offset;
         internal Quaternion _relative;
 
@@ -152,11 +153,12 @@ namespace UnityEngine
         {
             var body = GetComponent<Rigidbody>();
             if (body == null) return;
-            // Without a connected body the joint holds its body where it is in the world.
+            // Without a connected body (or once it is destroyed) the joint holds its body where it is in the world.
             var other = connectedBody ? connectedBody.transform : null;
-            if (!_bound)
+            if (!_bound || !ReferenceEquals(other, _boundTo))
             {
                 _bound = true;
+                _boundTo = other;
                 _offset = other ? other.InverseTransformPoint(body.position) : body.position;
                 _relative = other ? Quaternion.Inverse(other.rotation) * body.rotation : body.rotation;
             }

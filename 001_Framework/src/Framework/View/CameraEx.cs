@@ -321,17 +321,16 @@ namespace Framework.View
 				}
 				return _visibleRectOrtho.xMax;
 			}
-			// Offsets by the full zoomed width, while Top and Bottom offset by half the height.
 			set
 			{
 				Vector3 pos = InternalCamera.transform.position;
 				if(axis == CameraAxis.YZ)
 				{
-					pos.y = value + ScreenWidthZoomed;
+					pos.y = value - HalfScreenWidthZoomed;
 				}
 				else
 				{
-					pos.x = value + ScreenWidthZoomed;
+					pos.x = value - HalfScreenWidthZoomed;
 				}
 				_visibleRectOrtho.xMax = value;
 				InternalCamera.transform.position = pos;
@@ -353,11 +352,11 @@ namespace Framework.View
 				Vector3 pos = InternalCamera.transform.position;
 				if(axis == CameraAxis.YZ)
 				{
-					pos.y = value - ScreenWidthZoomed;
+					pos.y = value + HalfScreenWidthZoomed;
 				}
 				else
 				{
-					pos.x = value - ScreenWidthZoomed;
+					pos.x = value + HalfScreenWidthZoomed;
 				}
 				_visibleRectOrtho.xMin = value;
 				InternalCamera.transform.position = pos;
@@ -379,11 +378,11 @@ namespace Framework.View
 				Vector3 pos = InternalCamera.transform.position;
 				if(axis == CameraAxis.XY)
 				{
-					pos.y = value + HalfScreenHeightZoomed;
+					pos.y = value - HalfScreenHeightZoomed;
 				}
 				else
 				{
-					pos.z = value + HalfScreenHeightZoomed;
+					pos.z = value - HalfScreenHeightZoomed;
 				}
 				_visibleRectOrtho.yMax = value;
 				InternalCamera.transform.position = pos;
@@ -405,11 +404,11 @@ namespace Framework.View
 				Vector3 pos = InternalCamera.transform.position;
 				if(axis == CameraAxis.XY)
 				{
-					pos.y = value - HalfScreenHeightZoomed;
+					pos.y = value + HalfScreenHeightZoomed;
 				}
 				else
 				{
-					pos.z = value - HalfScreenHeightZoomed;
+					pos.z = value + HalfScreenHeightZoomed;
 				}
 				_visibleRectOrtho.yMin = value;
 				InternalCamera.transform.position = pos;
