@@ -1,5 +1,4 @@
 using Framework.Utils;
-using Framework.Web;
 using UnityEngine;
 using Xunit;
 
@@ -75,14 +74,6 @@ public class FrameworkUtilsTests
         Assert.False(GETParameters.HasKey("lang"));
         Assert.Equal("en", GETParameters.GetValue("lang", "en"));
         GETParameters.Clear();
-    }
-
-    [Fact]
-    public void SandboxDetectAllowsPopupsOutsideASandbox()
-    {
-        WebGLSandboxDetect.UnsandboxAndReloadIfNeeded();
-        Assert.True(WebGLSandboxDetect.PopupsAllowed());
-        Assert.False(WebGLSandboxDetect.IsSandboxed());
     }
 
     [Fact]

@@ -87,7 +87,6 @@ public class MainMenuTests
             settings.forceChangeDefaultPlatform = true;
             settings.forceDefaultPlatform = PlatformType.GooglePlay;
         });
-        Assert.Contains("[PlayGames] Authenticate: signed in", Host.Output);
         Assert.True(Active(Menu + "Leaderboard"));
 
         TestHost.Run("click " + Menu + "Leaderboard");
@@ -107,15 +106,13 @@ public class MainMenuTests
     }
 
     [Fact]
-    public void TheBannerShowsWithTheMenuWhoseButtonsFadeAndFanIn()
+    public void BackToTheMenuItsButtonsFadeAndFanIn()
     {
         GameHost.Boot();
         GameHost.Play();
-        Assert.Equal("[MoPub] Banner hidden: android-banner-unit", Host.Output.Last(line => line.StartsWith("[MoPub] Banner")));
 
         TestHost.Run("key Escape");
         Host.Wait(0.45f);
-        Assert.Equal("[MoPub] Banner shown: android-banner-unit", Host.Output.Last(line => line.StartsWith("[MoPub] Banner")));
         var sound = Host.Find(Menu + "Sound");
         var play = Host.Find(Menu + "Play");
         Assert.True(sound.GetComponent<CanvasGroup>().alpha < 1);

@@ -60,10 +60,6 @@ namespace GameAnalyticsSDK {
             Send($"progression {progressionStatus}:{progression01} score {score}");
         }
 
-        public static void NewDesignEvent (string eventName, float eventValue) {
-            Send($"design {eventName} {eventValue}");
-        }
-
         static void Send (string gaEvent) {
             if (_initialized) {
                 Debug.Log("[GameAnalytics] Event " + gaEvent);

@@ -131,7 +131,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public GameObject gameObject { get { return collider.gameObject; } }
         public Transform transform { get { return collider.transform; } }
-        public Vector3 relativeVelocity { get; internal set; }
         public ContactPoint[] contacts { get; internal set; }
     }
 
@@ -278,13 +277,10 @@ namespace UnityEngine
 
         static Collision MakeCollision(Collider self, Collider other, Vector3 point)
         {
-            var va = self.attachedRigidbody ? self.attachedRigidbody.velocity : Vector3.zero;
-            var vb = other.attachedRigidbody ? other.attachedRigidbody.velocity : Vector3.zero;
             var normal = (self.bounds.center - point).normalized;
             return new Collision
             {
                 collider = other,
-                relativeVelocity = vb - va,
                 contacts = new[] { new ContactPoint { point = point, normal = normal, thisCollider = self, otherCollider = other } }
             };
         }

@@ -37,8 +37,6 @@ namespace UnityEngine
             Host.Exceptions.Add(exception);
             Host.Print("[Exception] " + exception);
         }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0) {}
     }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
@@ -182,8 +180,7 @@ namespace UnityEngine
         public static int width { get; internal set; } = 1080;
         public static int height { get; internal set; } = 1920;
         public static float dpi { get { return 420; } }
-        public static bool fullScreen { get; set; } = true;
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+        public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
     }
 }
 

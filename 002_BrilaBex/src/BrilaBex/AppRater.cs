@@ -6,7 +6,7 @@ namespace BrilaBex {
     /// The rating prompt after a game. It shows only past the delay after launch, past the
     /// cooldown since its last display (kept in PlayerPrefs, in wall-clock time, so it spans
     /// sessions) and once enough games were played in all (also kept). A minimum of 0 games never
-    /// shows it.
+    /// shows it. The prompt is the store's rating dialog, which is not here: it is printed instead.
     /// </summary>
     public class AppRater {
         const string PREFS_GAMES_PLAYED = "CalraVo.AppRater.GamesPlayed";

@@ -31,10 +31,6 @@ namespace BrilaBex {
             }
 
             GameAnalytics.NewProgressionEvent(completed ? GAProgressionStatus.Complete : GAProgressionStatus.Fail, PROGRESSION_GAME, score);
-
-            if (newBest) {
-                GameAnalytics.NewDesignEvent("game:newBestScore", score);
-            }
         }
     }
 }

@@ -68,8 +68,6 @@ namespace UnityEngine
             Encapsulate(b.center - b.extents);
             Encapsulate(b.center + b.extents);
         }
-        public void Expand(float amount) { _extents += new Vector3(amount, amount, amount) * 0.5f; }
-        public void Expand(Vector3 amount) { _extents += amount * 0.5f; }
 
         public bool Contains(Vector3 p)
         {

@@ -93,7 +93,7 @@ namespace UnityEngine
             _last = pos;
             if (phase == TouchPhase.Ended) _touching = false;
             Input.Touches.Clear();
-            Input.Touches.Add(new Touch { fingerId = 0, position = pos, rawPosition = pos, deltaPosition = data.delta, deltaTime = Engine.FrameLength, tapCount = 1, phase = phase });
+            Input.Touches.Add(new Touch { position = pos, deltaPosition = data.delta, deltaTime = Engine.FrameLength, phase = phase });
             // As Unity's event system, the handler runs inside the touch's frame (before Update), so Time.frameCount matches.
             System.Action send = () =>
             {

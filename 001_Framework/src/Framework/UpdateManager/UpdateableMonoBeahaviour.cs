@@ -3,9 +3,9 @@ using UnityEngine;
 namespace Framework.UpdateManager
 {
 	/// <summary>
-	/// A behaviour whose Pre hooks run before every other script's FixedUpdate or LateUpdate and
-	/// whose Post hooks run after them, while it is enabled. Among updateables, lower priority runs
-	/// first; set the priorities in Awake, before the object registers in OnEnable.
+	/// A behaviour whose Pre hook runs before every other script's FixedUpdate and whose Post hooks
+	/// run after every FixedUpdate or LateUpdate, while it is enabled. Among updateables, lower
+	/// priority runs first; set the priorities in Awake, before the object registers in OnEnable.
 	/// </summary>
 	public class UpdateableMonoBeahaviour : MonoBehaviour
 	{
@@ -24,7 +24,6 @@ namespace Framework.UpdateManager
 
 		public virtual void PreFixedUpdate() {}
 		public virtual void PostFixedUpdate() {}
-		public virtual void PreLateUpdate() {}
 		public virtual void PostLateUpdate() {}
 	}
 }

@@ -4,9 +4,9 @@ using UnityEngine;
 namespace Framework.UpdateManager
 {
 	/// <summary>
-	/// Calls the registered updateables' Pre hooks from its own FixedUpdate and LateUpdate, which
-	/// run before every other script's; PostUpdatesRunner on the same object does the Post hooks
-	/// last. Created on the first registration and kept across scene loads.
+	/// Calls the registered updateables' Pre hook from its own FixedUpdate, which runs before every
+	/// other script's; PostUpdatesRunner on the same object does the Post hooks last. Created on
+	/// the first registration and kept across scene loads.
 	/// </summary>
 	[DefaultExecutionOrder(-32000)]
 	public class UpdatesRunner : MonoBehaviour
@@ -69,14 +69,6 @@ namespace Framework.UpdateManager
 			foreach (var item in _preOrder.ToArray())
 			{
 				if (item && item.isActiveAndEnabled) item.PreFixedUpdate();
-			}
-		}
-
-		private void LateUpdate()
-		{
-			foreach (var item in _preOrder.ToArray())
-			{
-				if (item && item.isActiveAndEnabled) item.PreLateUpdate();
 			}
 		}
 	}
