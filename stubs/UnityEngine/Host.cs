@@ -36,7 +36,7 @@ namespace UnityEngine
         }
 
         public static bool DebugBuild { get { return Debug.isDebugBuild; } set { Debug.isDebugBuild = value; } }
-        public static void SetScreen(int width, int height) { Screen.SetResolution(width, height, true); }
+        public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
 
         // Registers a scene builder under its path ("Assets/Scenes/Main.unity") and its name ("Main").
         public static void RegisterScene(string path, Action build)

@@ -180,7 +180,6 @@ namespace UnityEngine
         public static int width { get; internal set; } = 1080;
         public static int height { get; internal set; } = 1920;
         public static float dpi { get { return 420; } }
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
     }
 }
 
