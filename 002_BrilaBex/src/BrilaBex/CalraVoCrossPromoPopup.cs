@@ -68,6 +68,7 @@ namespace BrilaBex {
             
             if (!string.IsNullOrEmpty(loader.error)) {
                 Debug.LogError($"[{nameof(CalraVoCrossPromo)}] " + loader.error);
+                loader.Dispose();
 
                 yield break;
             }
@@ -77,12 +78,15 @@ namespace BrilaBex {
 
             Texture2D tex = null;
             Sprite sprite = null;
-            if (loader.texture != null) {
+            // Each read of loader.texture makes a new texture, so it is read once and destroyed after the copy.
+            Texture2D loaded = loader.texture;
+            if (loaded != null) {
                 // The image is copied into a new texture without mipmaps.
-                tex = new Texture2D(loader.texture.width, loader.texture.height, loader.texture.format, false);
+                tex = new Texture2D(loaded.width, loaded.height, loaded.format, false);
                 loader.LoadImageIntoTexture(tex);
+                Destroy(loaded);
             
-                sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(tex.width * 0.5f, tex.height * 0.5f));
+                sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
 
                 if (textureType == AdTextureType.Landscape) {
                     setToLandscape = true;
@@ -100,6 +104,7 @@ namespace BrilaBex {
                     }
                 }
             }
+            loader.Dispose();
 
             if (setToLandscape) {
                 // Results are stored on the ad entry object rather than on the popup.

@@ -75,8 +75,8 @@ namespace BrilaBex
         MoPubAndroid.PartnerApi.RevokeConsent();
 
       CanCollectPii = consentGiven;
-      // Always reports gdprApplicable as false from the dialog path.
-      _onConsentCallback(false, consentGiven);
+      // The consent dialog is shown only where GDPR applies.
+      _onConsentCallback(true, consentGiven);
 
       GameObject.Destroy(_popupInstance.gameObject);
     }
