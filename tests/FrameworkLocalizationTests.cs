@@ -129,6 +129,14 @@ public class FrameworkLocalizationTests : IDisposable
         Localization.CurrentLanguage = Language.EN;
         Assert.Equal("Spears", text.text);
         Assert.Same(other, image.sprite);
+
+        text.gameObject.SetActive(false);
+        image.gameObject.SetActive(false);
+        Localization.CurrentLanguage = Language.RU;
+        text.gameObject.SetActive(true);
+        image.gameObject.SetActive(true);
+        Assert.Equal("Копья", text.text);
+        Assert.Same(ru, image.sprite);
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -58,7 +58,8 @@ public class FrameworkUtilsTests
     {
         Fw.Boot(() => {});
         GETParameters.Clear();
-        Application.absoluteURL = "http://localhost/game/index.html?src=portal&name=a%20b&debug";
+        GETParameters.AddValue("mode", "web");
+        Application.absoluteURL = "http://localhost/game/index.html?src=portal&mode=app&src=again&name=a%20b&debug";
         try
         {
             GETParameters.Initialize();
@@ -68,6 +69,7 @@ public class FrameworkUtilsTests
         finally { Application.absoluteURL = ""; }
 
         Assert.Equal("portal", GETParameters.GetValue("src"));
+        Assert.Equal("web", GETParameters.GetValue("mode"));
         Assert.Equal("a b", GETParameters.GetValue("name"));
         Assert.True(GETParameters.HasKey("debug"));
         Assert.Equal("", GETParameters.GetValue("debug", "none"));

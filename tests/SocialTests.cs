@@ -33,7 +33,7 @@ public class SocialTests : IDisposable
             {
                 Module(typeof(InitializationDataModule), (PlatformType.Default, new InitializationDataModule { showSponsorLogo = true, sponsorUrl = "file:///sponsor" })),
                 Module(typeof(ScoreModule), (PlatformType.Default, new ScoreModule()), (PlatformType.GooglePlay, new ScoreModuleGooglePlay { leaderboardId = "board" })),
-                Module(typeof(AdsModule), (PlatformType.Default, new AdsModuleDefault { skipFirstNCalls = 1, showInterstitialEveryNCall = 2 }), (PlatformType.GooglePlay, new AdsModuleMobile())),
+                Module(typeof(AdsModule), (PlatformType.Default, new AdsModuleDefault { skipFirstNCalls = 1, showInterstitialEveryNCall = 2 }), (PlatformType.GooglePlay, new AdsModuleMobile()), (PlatformType.Vk, new AdsModuleVkFb())),
             };
             Host.RegisterAsset("SocialSettings", settings);
         });
@@ -94,6 +94,20 @@ public class SocialTests : IDisposable
         Assert.Equal(7, score.GetBestScore());
         score.ShowLeaderboard();
         Assert.Contains("[PlayGames] ShowLeaderboardUI board", Host.Output);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void AForcedPlatformWithoutItsOwnManagerKeepsItsModules()
+    {
+        Boot(PlatformType.Vk);
+        int completed = 0;
+        SN.Initialize(() => completed++);
+        Assert.Equal(1, completed);
+        Assert.IsType<DefaultSocialPlatform>(SN.Manager);
+        Assert.Equal(PlatformType.Vk, SN.PlatformType);
+        Assert.IsType<AdsModuleVkFb>(SN.Module<AdsModule>());
+        Assert.IsType<ScoreModule>(SN.Module<ScoreModule>());
         Assert.Empty(Host.Exceptions);
     }
 

@@ -83,7 +83,11 @@ namespace SNLibrary
 			{
 				Debug.Log("  -default mode");
 				_manager = new DefaultSocialPlatform();
-				platformType = PlatformType.Default;
+				// A platform forced in the settings keeps its type, so its modules are selected.
+				if (!_settings.globalSettings.forceChangeDefaultPlatform)
+				{
+					platformType = PlatformType.Default;
+				}
 			}
 
 			_manager.platformType = platformType;

@@ -48,10 +48,12 @@ namespace Framework.Localization
 		{
 			try
 			{
-				AndroidJavaClass cls_Locale = new AndroidJavaClass("java.util.Locale");
-				AndroidJavaObject obj_Locale = cls_Locale.CallStatic<AndroidJavaObject>("getDefault");
-				string countryCode = obj_Locale.Call<string>("getLanguage");
-				return countryCode;
+				using (AndroidJavaClass cls_Locale = new AndroidJavaClass("java.util.Locale"))
+				using (AndroidJavaObject obj_Locale = cls_Locale.CallStatic<AndroidJavaObject>("getDefault"))
+				{
+					string countryCode = obj_Locale.Call<string>("getLanguage");
+					return countryCode;
+				}
 			}
 			catch (System.Exception)
 			{

@@ -58,6 +58,11 @@ namespace Framework.Localization
 			// Only the part before the first underscore is used, e.g. "ru_RU" gives "ru".
 			string[] parts = locale.Split('_');
 			string key = parts[0];
+			// Android reports Ukrainian by its ISO code "uk"; the sheets and Language call it "ua".
+			if (key == "uk")
+			{
+				key = "ua";
+			}
 
 			if (!HasLanguage(key))
 			{
@@ -80,7 +85,7 @@ namespace Framework.Localization
 
 		public static void LoadLocalizationsFromResource(string resourcePath)
 		{
-			// Loads once. Later calls are ignored, even with a different path.
+			// Loads once: after a successful load, later calls are ignored, even with a different path.
 			if (_xmlDoc != null)
 			{
 				return;
@@ -88,12 +93,13 @@ namespace Framework.Localization
 
 			TextAsset textAsset = (TextAsset)Resources.Load(resourcePath);
 
-			_xmlDoc = new XmlDocument();
+			XmlDocument xmlDoc = new XmlDocument();
 			// With no resolver, external entities and DTDs in the file are not fetched.
-			_xmlDoc.XmlResolver = null;
-			_xmlDoc.LoadXml(textAsset.text);
+			xmlDoc.XmlResolver = null;
+			xmlDoc.LoadXml(textAsset.text);
 
-			_strings = FillDictionary(_xmlDoc, _languages);
+			_strings = FillDictionary(xmlDoc, _languages);
+			_xmlDoc = xmlDoc;
 		}
 
 		public class LocalizationIdEntry
@@ -122,13 +128,15 @@ namespace Framework.Localization
 					continue;
 				}
 
+				// The id is read from the first column titled "id", as FillDictionary does.
+				int idColumn = rows[0].FindIndex(name => name.ToLower() == "id");
 				for (int i = 1; i < rows.Count; i++)
 				{
 					var row = rows[i];
 
-					if (row.Count > 0)
+					if (idColumn != -1 && row.Count > idColumn)
 					{
-						string id = row[0];
+						string id = row[idColumn];
 						id = id.ToLower();
 						if (occursIds.ContainsKey(id))
 						{
@@ -162,7 +170,8 @@ namespace Framework.Localization
 				var locations = new List<string>();
 
 				// fill locations and check data
-				var colNames = rows[0];
+				// An empty worksheet has no title row.
+				var colNames = rows.Count > 0 ? rows[0] : new List<string>();
 				foreach (var name in colNames)
 				{
 					var location = name.ToLower();

@@ -23,6 +23,8 @@ namespace Framework.Localization
 		private void OnEnable()
 		{
 			Localization.onLanguageChanged.AddListener(LocalizeText);
+			// Catches up on a language change made while disabled.
+			LocalizeText();
 		}
 
 		private void OnDisable()

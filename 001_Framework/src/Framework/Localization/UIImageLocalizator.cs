@@ -17,6 +17,9 @@ namespace Framework.Localization
 		private void Awake()
 		{
 			_image = GetComponent<Image>();
+			// The sprite set in the editor is kept as the fallback for languages without their own
+			// image.
+			_defaultSprite = _image.sprite;
 
 			// If a language is listed twice, the first pair wins.
 			_fastLookupSprites = new Dictionary<Language, Sprite>(localizedImages.Length);
@@ -32,6 +35,8 @@ namespace Framework.Localization
 		private void OnEnable()
 		{
 			Localization.onLanguageChanged.AddListener(ChangeLanguage);
+			// Catches up on a language change made while disabled.
+			ChangeLanguage();
 		}
 
 		private void OnDisable()
@@ -41,9 +46,6 @@ namespace Framework.Localization
 
 		private void Start()
 		{
-			// The sprite set in the editor is kept as the fallback for languages without their own
-			// image.
-			_defaultSprite = _image.sprite;
 			ChangeLanguage();
 		}
 

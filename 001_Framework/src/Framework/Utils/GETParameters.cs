@@ -74,12 +74,12 @@ namespace Framework.Utils
 				string[] parameterPair = parametersList[i].Split(secondLvlSep, System.StringSplitOptions.None);
 				if(parameterPair.Length >= 2)
 				{
-					// Dictionary.Add throws if the same key appears twice in the string.
-					_parameters.Add(WWW.UnEscapeURL(parameterPair[0]), WWW.UnEscapeURL(parameterPair[1]));
+					// A key seen twice, or already added, keeps its first value.
+					AddValue(WWW.UnEscapeURL(parameterPair[0]), WWW.UnEscapeURL(parameterPair[1]));
 				}
 				else if(parameterPair.Length == 1)
 				{
-					_parameters.Add(WWW.UnEscapeURL(parameterPair[0]), string.Empty);
+					AddValue(WWW.UnEscapeURL(parameterPair[0]), string.Empty);
 				}
 			}
 		}
