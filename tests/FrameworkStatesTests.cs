@@ -135,13 +135,15 @@ public class FrameworkStatesTests
         Assert.Empty(Host.Exceptions);
     }
 
-    static (GameStateManager, ScriptState, PanelState) BootAnimated(bool detach, Steps enter, Steps exit)
+    static (GameStateManager, ScriptState, PanelState) BootAnimated(bool detach, Steps enter, Steps exit, Steps scriptExit = null)
     {
         var panelDef = Def<PanelState>(GameStateContentType.SceneObject);
         panelDef.enterAnimations.Add(enter);
         panelDef.exitAnimations.Add(exit);
         panelDef.detachOnExit = detach;
-        var mgr = Boot(Def<ScriptState>(GameStateContentType.Script), panelDef);
+        var scriptDef = Def<ScriptState>(GameStateContentType.Script);
+        if (scriptExit != null) scriptDef.exitAnimations.Add(scriptExit);
+        var mgr = Boot(scriptDef, panelDef);
         var script = (ScriptState)mgr.ActiveState;
         mgr.PushState(typeof(PanelState));
         Host.Frame();
@@ -168,6 +170,36 @@ public class FrameworkStatesTests
         Assert.NotNull(script.resumedWith);
         Assert.Equal(1, exit.cleanUps);
         Assert.False(panel.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void PopAllRunsEachExitOnceAndPopsTheStatesBelowAfterIt()
+    {
+        var exit = new Steps(3);
+        var scriptExit = new Steps(2);
+        var (mgr, script, panel) = BootAnimated(false, new Steps(1), exit, scriptExit);
+        Host.Wait(0.1f);
+        mgr.PopAll();
+        Assert.Same(panel, mgr.ActiveState);
+
+        Host.Wait(0.3f);
+        Assert.Equal(0, mgr.StackSize);
+        Assert.Equal(1, exit.cleanUps);
+        Assert.Equal(1, scriptExit.cleanUps);
+        Assert.Equal(typeof(PanelState), script.resumedWith.ReturnFromStateType);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void ASynchronousLoadSceneCallsBackOnceTheSceneIsLoaded()
+    {
+        var mgr = Boot(Def<ScriptState>(GameStateContentType.Script));
+        Host.RegisterScene("Assets/Scenes/Other.unity", () => new GameObject("Other"));
+        GameObject found = null;
+        mgr.ActiveState.LoadScene("Other", false, () => found = Host.Find("Other"));
+        Host.Wait(0.1f);
+        Assert.NotNull(found);
         Assert.Empty(Host.Exceptions);
     }
 

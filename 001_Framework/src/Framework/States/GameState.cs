@@ -124,11 +124,11 @@ namespace Framework.States
 
 			OnInit();
 
-			// Initialized is only marked true when a handler is registered; without one it stays
-			// false. This dereferences _stateInfo, so it must be assigned before InternalInit.
+			// Initialized is marked true whether or not a handler is registered. This dereferences
+			// _stateInfo, so it must be assigned before InternalInit.
+			_stateInfo.Initialized = true;
 			if(_stateInfo._data.onInitialized != null)
 			{
-				_stateInfo.Initialized = true;
 				_stateInfo._data.onInitialized(_stateInfo);
 			}
 		}
@@ -327,9 +327,16 @@ namespace Framework.States
 			else
 			{
 				SceneManager.LoadScene(sceneName);
-				// Runs right after the synchronous call returns.
-				onComplete?.Invoke();
+				// The scene is only loaded at the end of the frame, so onComplete waits until it is
+				// the active one.
+				StartCoroutine(WaitForScene(sceneName, onComplete));
 			}
+		}
+
+		private IEnumerator WaitForScene(string sceneName, Action onComplete)
+		{
+			yield return new WaitUntil(() => SceneManager.GetActiveScene().name == sceneName);
+			onComplete?.Invoke();
 		}
 
 		private IEnumerator LoadSceneAsync(string sceneName, Action onComplete = null)

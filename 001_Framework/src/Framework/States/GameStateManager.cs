@@ -272,7 +272,7 @@ namespace Framework.States
 				_commandsQueue.AddFirst(new StateCommand
 				{
 					stateDefinition = stateDefinition,
-					pushOptions = new PushOptions {pushMethod = GameStatePushMethod.AddOnTop},
+					pushOptions = new PushOptions {pushMethod = GameStatePushMethod.AddOnTop, disableInputWhileEnterAnimation = options.disableInputWhileEnterAnimation},
 					state = state,
 					stateInfo = stateInfo
 				});
@@ -404,15 +404,21 @@ namespace Framework.States
 
 		public void PopAll(bool fastPop = false)
 		{
-			PopOptions options = new PopOptions();
-			options.fastPop = fastPop;
-
-			// The count is taken first because an animated pop can leave states on the stack; with
-			// fastPop it pops exactly that many.
+			// The count is taken first because an animated pop leaves its state on the stack until
+			// its exit ends; the pops behind it are then queued, each with its own options.
 			int numStates = _states.Count;
 			for (int i = 0; i < numStates; i++)
 			{
-				InternalPopState(options, null);
+				PopOptions options = new PopOptions();
+				options.fastPop = fastPop;
+				if (fastPop)
+				{
+					InternalPopState(options, null);
+				}
+				else
+				{
+					PopState(options, null);
+				}
 			}
 		}
 
@@ -579,7 +585,7 @@ namespace Framework.States
 
 			bool savedInputState = true;
 			bool lastInputState = false;
-			if (stateDef.disableInputWhileEnterAnimation)
+			if (options.disableInputWhileEnterAnimation.Value)
 			{
 				savedInputState = state.InputEnabled;
 				state.InputEnabled = false;
@@ -592,7 +598,7 @@ namespace Framework.States
 			{
 				// If the state turns input back on during the animation, that value becomes the
 				// one restored at the end, and input stays off until then.
-				if (stateDef.disableInputWhileEnterAnimation && lastInputState != state.InputEnabled)
+				if (options.disableInputWhileEnterAnimation.Value && lastInputState != state.InputEnabled)
 				{
 					lastInputState = state.InputEnabled;
 					savedInputState = lastInputState;
@@ -644,7 +650,7 @@ namespace Framework.States
 				animation.CleanUp();
 			}
 
-			if (stateDef.disableInputWhileEnterAnimation)
+			if (options.disableInputWhileEnterAnimation.Value)
 			{
 				state.InputEnabled = savedInputState;
 			}
@@ -661,7 +667,8 @@ namespace Framework.States
 			}
 
 			bool savedInputState = true;
-			bool savedBlockRaycastsState = state.CanvasGroup.blocksRaycasts;
+			// States on a non-UI object have no CanvasGroup, so raycasts are left alone for them.
+			bool savedBlockRaycastsState = state.CanvasGroup && state.CanvasGroup.blocksRaycasts;
 
 			bool lastInputState = false;
 			if (options.disableInputWhileExitAnimation.Value)
@@ -672,7 +679,10 @@ namespace Framework.States
 				lastInputState = state.InputEnabled;
 			}
 
-			state.CanvasGroup.blocksRaycasts = options.blockRaycastsWhileExitAnimation.Value;
+			if (state.CanvasGroup)
+			{
+				state.CanvasGroup.blocksRaycasts = options.blockRaycastsWhileExitAnimation.Value;
+			}
 
 			int currentAnimation = 0;
 			while (true)
@@ -773,7 +783,10 @@ namespace Framework.States
 				state.InputEnabled = savedInputState;
 			}
 
-			state.CanvasGroup.blocksRaycasts = savedBlockRaycastsState;
+			if (state.CanvasGroup)
+			{
+				state.CanvasGroup.blocksRaycasts = savedBlockRaycastsState;
+			}
 		}
 
 		void ProcessQueuedCommand(StateCommand command)
