@@ -38,6 +38,13 @@ public class FrameworkAudioTests
         AudioPlayer2D.Muted = false;
         Assert.Equal(0.25f, sound.Channel.volume, 3);
 
+        // The group's own pause outlasts the player's pause and resume.
+        AudioPlayer2D.GetGroup("sound").Paused = true;
+        AudioPlayer2D.Paused = true;
+        AudioPlayer2D.Paused = false;
+        Assert.True(sound.Paused);
+        AudioPlayer2D.GetGroup("sound").Paused = false;
+
         AudioPlayer2D.Paused = true;
         Host.Wait(2f);
         Assert.True(sound.Paused);
@@ -85,6 +92,35 @@ public class FrameworkAudioTests
     }
 
     [Fact]
+    public void StopCancelsADelayedPlayAndAPausedSourceTakesANewPitch()
+    {
+        Boot();
+        var delayed = AudioPlayer2D.PlaySound(_beep, delaySeconds: 0.5f);
+        delayed.Stop();
+        Host.Wait(0.6f);
+        Assert.False(delayed.Channel.isPlaying);
+        Assert.Same(delayed, AudioPlayer2D.PlayMusic(_tune, delaySeconds: 0.5f));
+        AudioPlayer2D.Stop();
+        Host.Wait(0.6f);
+        Assert.False(delayed.Channel.isPlaying);
+
+        // A source handed back by DisposeToPool is pooled once, so two new sounds get two sources.
+        AudioPlayer2D.PlaySound(_other).DisposeToPool();
+        Assert.NotSame(AudioPlayer2D.PlaySound(_tune), AudioPlayer2D.PlaySound(_other, ignorePlayInterval: true));
+
+        var sound = AudioPlayer2D.PlaySound(_tune, ignorePlayInterval: true);
+        Host.Wait(0.5f);
+        sound.Paused = true;
+        sound.Pitch = 2f;
+        Host.Wait(3f);
+        Assert.True(sound.Paused);
+        sound.Paused = false;
+        Host.Wait(1f);
+        Assert.False(sound.Playing);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
     public void AudioEventsPickTheirClipsAndPlayIn2DAnd3D()
     {
         Boot();
@@ -117,6 +153,15 @@ public class FrameworkAudioTests
         Assert.Equal("other", s2.Clip.name);
         Assert.Equal(0f, s2.Channel.spatialBlend);
         Assert.True(s2.Channel.isPlaying);
+
+        // This seed's first roll is the top of the range, where the subtractions round past the last weight.
+        var rounded = ScriptableObject.CreateInstance<WeighedSequenceAudioEvent>();
+        rounded.clips.Add(new WeighedSequenceAudioEvent.WeighedItem { clip = _beep, weight = 0.1f });
+        rounded.clips.Add(new WeighedSequenceAudioEvent.WeighedItem { clip = _tune, weight = 0.2f });
+        Random.InitState(24917099);
+        Assert.Equal(1f, Random.value);
+        Random.InitState(24917099);
+        Assert.Equal("tune", rounded.Play().Clip.name);
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -69,6 +69,8 @@ public class ClickTarget : MonoBehaviour
 {
     public int hits;
     public void Hit() { hits++; }
+    // An overload under the same name, which the Inspector would not bind.
+    public void Hit(int count) { hits += count; }
 }
 
 public class FrameworkInputTests
@@ -87,6 +89,7 @@ public class FrameworkInputTests
 
         InputManager.SetButtonDown("Fire3");
         Assert.True(InputManager.GetButtonDown("Fire3"));
+        Assert.True(InputManager.GetButton("Fire3"));
         Host.Frame();
         Assert.False(InputManager.GetButtonDown("Fire3"));
         Assert.True(InputManager.GetButton("Fire3"));
@@ -145,8 +148,9 @@ public class FrameworkInputTests
         TestHost.Run("down Canvas/Button/TouchZone 300 300", "wait 0.02", "up Canvas/Button/TouchZone 300 300", "wait 0.02");
 
         var expected = type == VirtualButton.VirtualButtonType.Axis ? new[] { "-1", "-1", "0", "0" }
-            : new[] { "True/False/False/True/False", "False/True/False/False/False", "False/False/True/False/True", "False/False/False/False/False" };
+            : new[] { "True/True/False/True/False", "False/True/False/False/False", "False/False/True/False/True", "False/False/False/False/False" };
         Assert.Equal(expected, probe.seen.GetRange(probe.seen.Count - 4, 4));
+        Assert.Equal(button.GetComponent<RectTransform>().rect, Host.Find("Canvas/Button/TouchZone").GetComponent<RectTransform>().rect);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -175,6 +179,9 @@ public class FrameworkInputTests
         TestHost.Run("click Canvas/WebGLOnly");
         Assert.Equal(4, target.hits);
         Assert.Null(Host.Find("Canvas/WebGLOnly").GetComponent<ReplaceButtonClickToDown>());
+        Host.Find("Canvas/Manual").GetComponent<Button>().interactable = false;
+        TestHost.Run("down Canvas/Manual 300 300", "up Canvas/Manual 300 300");
+        Assert.Equal(4, target.hits);
         Assert.Empty(Host.Exceptions);
     }
 }

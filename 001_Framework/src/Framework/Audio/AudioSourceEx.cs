@@ -218,7 +218,12 @@ namespace Framework.Audio
 			}
 			set
 			{
-				if (Playing == true)
+				if (_paused)
+				{
+					// No end check runs while paused; resuming measures the rest at the new pitch.
+					_channel.pitch = value;
+				}
+				else if (Playing == true)
 				{
 					DisableFinishChecking();
 					float oldPitch = _channel.pitch;
@@ -355,7 +360,11 @@ namespace Framework.Audio
 		public void DisposeToPool()
 		{
 			Stop();
-			AudioSourcesPool.Get.DisposeAudioSourceEx(this);
+			// Stop has already handed back a source that disposes itself when finished.
+			if (transform.parent != AudioSourcesPool.Get.transform)
+			{
+				AudioSourcesPool.Get.DisposeAudioSourceEx(this);
+			}
 		}
 
 		public void AttachTo(Transform parent)
@@ -541,7 +550,8 @@ namespace Framework.Audio
 
 		public void Stop()
 		{
-			if (Playing == true)
+			// A play still waiting on its delay is cancelled too.
+			if (Playing == true || _delayedPlay)
 			{
 				_delayedPlay = false;
 				DisableFinishChecking();

@@ -41,8 +41,8 @@ namespace Framework.Audio
 
 			if (Mathf.Approximately(totalWeight, 0f))
 			{
-				// An empty Entries array fails here, since indexing an empty array throws.
-				return Entries[UnityEngine.Random.Range(0, Entries.Length)].Event;
+				// An empty Entries array has no event to pick.
+				return Entries.Length == 0 ? null : Entries[UnityEngine.Random.Range(0, Entries.Length)].Event;
 			}
 
 			float remaining = UnityEngine.Random.Range(0f, totalWeight);
@@ -60,8 +60,8 @@ namespace Framework.Audio
 			}
 
 			// Reached only when float rounding leaves the roll just above the last cumulative
-			// weight.
-			return null;
+			// weight, which belongs to the last entry.
+			return Entries[Entries.Length - 1].Event;
 		}
 
 		public override AudioSourceEx Play3D(Transform parent = null)

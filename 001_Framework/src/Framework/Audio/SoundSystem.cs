@@ -122,7 +122,8 @@ namespace Framework.Audio
         }
         public void Stop() {
             foreach (AudioSourceEx source in _ownedSounds) {
-                if (IsOwner(source) && source.Playing) {
+                // Not only playing sources: Stop also cancels a play still waiting on its delay.
+                if (IsOwner(source)) {
                     source.Stop();
                 }
             }
@@ -200,7 +201,9 @@ namespace Framework.Audio
 
                 AudioGroup[] groups = gameObject.GetComponentsInChildren<AudioGroup>();
                 foreach (var group in groups) {
-                    group.Paused = _paused;
+                    // As with Muted, each group keeps its own flag and recombines it with the
+                    // new player pause.
+                    group.Paused = group.Paused;
                 }
             }
         }

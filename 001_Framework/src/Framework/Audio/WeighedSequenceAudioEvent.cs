@@ -41,8 +41,8 @@ namespace Framework.Audio
 		public string audioGroup = "sound";
 
 		/// <summary>
-		/// Same cumulative weighted pick as CompositeAudioEvent, returning an index; -1 only after
-		/// a float rounding overshoot.
+		/// Same cumulative weighted pick as CompositeAudioEvent, returning an index; a float rounding
+		/// overshoot past the last weight picks the last item.
 		/// </summary>
 		private int GetRandomIndex()
 		{
@@ -71,7 +71,7 @@ namespace Framework.Audio
 				return i;
 			}
 
-			return -1;
+			return clips.Count - 1;
 		}
 
 		/// <summary>

@@ -209,12 +209,12 @@ namespace Framework.Input
 			/// <summary>
 			/// Check if the virtual button is still pressed down.
 			/// </summary>
-			/// <returns>True if the button was pressed down earlier and has not been released this frame.</returns>
+			/// <returns>True if the button was pressed down this frame or earlier and has not been released this frame.</returns>
 			internal bool StillDownInThisFrame()
 			{
-				// True only when the press happened in an earlier frame and the release frame is
+				// True when the press happened in this or an earlier frame and the release frame is
 				// later than now.
-				return _pressedFrame < Time.frameCount && _releasedFrame > Time.frameCount;
+				return _pressedFrame <= Time.frameCount && _releasedFrame > Time.frameCount;
 			}
 		}
 
@@ -425,8 +425,8 @@ namespace Framework.Input
 			if ( _virtualButtons.ContainsKey( name ) )
 			{
 				VirtualButton button = _virtualButtons[ name ];
-				// The virtual state is used only while held from an earlier frame. Otherwise the
-				// real button is read.
+				// The virtual state is used while held, from the frame of the press on. Otherwise
+				// the real button is read.
 				if ( button.StillDownInThisFrame() )
 				{
 					return button.GetButton;

@@ -44,7 +44,8 @@ namespace Framework.Input
 
 		public void OnPointerDown(PointerEventData eventData)
 		{
-			if (_callbacks != null)
+			// As with a click, a press on a button that is not interactable runs nothing.
+			if (_callbacks != null && GetComponent<Button>().IsInteractable())
 			{
 				foreach (var callback in _callbacks)
 				{
@@ -52,8 +53,8 @@ namespace Framework.Input
 					{
 						// The method is looked up by name and called with no arguments. Only
 						// parameterless methods on the target are invoked, and an argument set in
-						// the Inspector is not passed.
-						var method = callback.target.GetType().GetMethod(callback.method);
+						// the Inspector is not passed: a method taking one is not found and skipped.
+						var method = callback.target.GetType().GetMethod(callback.method, System.Type.EmptyTypes);
 						if (method != null)
 						{
 							method.Invoke(callback.target, null);

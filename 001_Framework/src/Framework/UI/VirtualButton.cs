@@ -46,13 +46,12 @@ namespace Framework.UI
                 _touchZone = templateTouchZone.AddComponent<VirtualButtonTouchZone>();
 
                 var zoneTransform = templateTouchZone.GetComponent<RectTransform>();
-                var rectTransform = GetComponent<RectTransform>();
 
                 zoneTransform.anchorMax = new Vector2(1, 1);
                 zoneTransform.anchorMin = new Vector2(0, 0);
-                // With anchors at 0..1, sizeDelta is added to the parent size, so this is taken as
-                // an extra margin.
-                zoneTransform.sizeDelta = rectTransform.sizeDelta;
+                // With anchors at 0..1, sizeDelta is added to the parent size, so zero makes the
+                // zone exactly this rect.
+                zoneTransform.sizeDelta = Vector2.zero;
 
                 // Parented after setup; the position and scale below reset the offset that
                 // SetParent keeps.
