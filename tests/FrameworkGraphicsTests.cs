@@ -43,6 +43,17 @@ public class FrameworkGraphicsTests : System.IDisposable
         Host.Frame();
         Assert.Equal(3, container.childCount);
         Assert.Equal(new Vector3(2, 2, 1), container.GetChild(0).localScale);
+
+        // The tiles left in the pool take the new order when they come back; a new sprite replaces them.
+        scroller.OrderInLayer = 5;
+        scroller.TileX = true;
+        Host.Frame();
+        Assert.Equal(12, container.childCount);
+        Assert.All(container.Cast<Transform>(), t => Assert.Equal(5, t.GetComponent<SpriteRenderer>().sortingOrder));
+        var other = Fw.Sprite(100, 100);
+        scroller.TileObject = other;
+        Host.Frame();
+        Assert.All(container.Cast<Transform>(), t => Assert.Same(other, t.GetComponent<SpriteRenderer>().sprite));
         Assert.Empty(Host.Exceptions);
     }
 
@@ -90,9 +101,19 @@ public class FrameworkGraphicsTests : System.IDisposable
         hidden.transform.SetParent(root.transform);
         hidden.transform.localPosition = new Vector3(50, 0, 0);
         hidden.gameObject.SetActive(false);
+        // An empty holder and a disabled renderer add nothing to the box.
+        new GameObject("Holder").transform.SetParent(root.transform);
+        var off = new GameObject("Off").AddComponent<SpriteRenderer>();
+        off.sprite = child.sprite;
+        off.transform.SetParent(root.transform);
+        off.transform.localPosition = new Vector3(50, 0, 0);
+        off.enabled = false;
 
         b = TileScrollerUtils.GetObjectBounds(root);
         Fw.Near(new Vector3(0, 1, 0), b.center);
+        Fw.Near(new Vector3(2, 2, 0), b.size);
+        b = Framework.Utils.GoUtils.GetBounds(root);
+        Fw.Near(new Vector3(1, 0, 0), b.center);
         Fw.Near(new Vector3(2, 2, 0), b.size);
         Assert.Equal(new Bounds(), TileScrollerUtils.GetObjectBounds(new Material((Shader)null)));
     }
@@ -137,6 +158,29 @@ public class FrameworkGraphicsTests : System.IDisposable
         Assert.True(mesh.vertexCount > 0);
         trail.Clear();
         Assert.True(trail.IsEmpty());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    // A filter already on the object gets the trail's mesh; the tail, where the width curve ends at 0, keeps a finite U.
+    [Fact]
+    public void TrailDrawsIntoAnExistingFilterWithFiniteSectionUvs()
+    {
+        TrailRendererEx trail = null;
+        Fw.Boot(() =>
+        {
+            trail = new GameObject("Trail", typeof(MeshFilter)).AddComponent<TrailRendererEx>();
+            Fw.Set(trail, "_colorOverLife", new Gradient());
+            Fw.Set(trail, "_textureMode", TrailRendererEx.TextureMode.FixedPerSection);
+        });
+        for (int i = 1; i <= 4; i++)
+        {
+            trail.transform.position = new Vector3(0.5f * i, 0, 0);
+            Host.Frame();
+        }
+
+        var mesh = trail.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(10, mesh.vertexCount);
+        Assert.All(mesh.uv, uv => Assert.True(float.IsFinite(uv.x), "u " + uv.x));
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -70,7 +70,7 @@ public class FrameworkUiTests
     // Points (0,0) (10,0) (20,0), a gap at (30,0), then (40,0): three quads of half-width 1, the last from the gap point.
     [Theory]
     [InlineData(UILineRenderer.TextureMode.Fill, false, new[] { 0f, 10f, 10f, 20f, 30f, 40f })]
-    [InlineData(UILineRenderer.TextureMode.Stretch, false, new[] { 0f, 1 / 8f, 1 / 8f, 2 / 8f, 3 / 8f, 4 / 8f })]
+    [InlineData(UILineRenderer.TextureMode.Stretch, false, new[] { 0f, 1 / 4f, 1 / 4f, 2 / 4f, 3 / 4f, 1f })]
     [InlineData(UILineRenderer.TextureMode.PerSection, false, new[] { 0f, 1f, 0f, 1f, 0f, 1f })]
     [InlineData(UILineRenderer.TextureMode.StretchBetweenGaps, true, new[] { 1 / 3f, 2 / 3f, 2 / 3f, 1f, 0f, 1 / 3f })]
     [InlineData(UILineRenderer.TextureMode.StretchBetweenGaps, false, new[] { 0f, 0.5f, 0.5f, 1f, 0f, 1f })]
@@ -102,6 +102,28 @@ public class FrameworkUiTests
 
         line.ClearPoints();
         Assert.Equal(0, line.vertexHelper.currentVertCount);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    // A tail streak of two segments, gap (30,0) to (50,0), runs on into the head streak (0,0) to (20,0): one span of 40.
+    [Fact]
+    public void LineRendererCarriesALongTailStreakIntoTheHeadStreak()
+    {
+        UILineRenderer line = null;
+        Fw.Boot(() => line = Fw.Ui("Line", Fw.Canvas(), 540, 960).gameObject.AddComponent<UILineRenderer>());
+        line.textureMode = UILineRenderer.TextureMode.StretchBetweenGaps;
+        line.AddPoint(0, 0);
+        line.AddPoint(10, 0);
+        line.AddPoint(20, 0);
+        line.AddGap(30, 0);
+        line.AddPoint(40, 0);
+        line.AddPoint(50, 0);
+        line.Redraw();
+
+        var v = new UIVertex[16];
+        for (int i = 0; i < 16; i++) line.vertexHelper.PopulateUIVertex(ref v[i], i);
+        var u = new[] { 0.5f, 0.75f, 0.75f, 1f, 0f, 0.25f, 0.25f, 0.5f };
+        Assert.Equal(Enumerable.Range(0, 4).SelectMany(q => new[] { u[2 * q], u[2 * q + 1], u[2 * q + 1], u[2 * q] }), v.Select(x => x.uv0.x), new FloatEq());
         Assert.Empty(Host.Exceptions);
     }
 

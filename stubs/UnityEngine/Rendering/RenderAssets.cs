@@ -15,6 +15,7 @@ namespace UnityEngine
 
         public Vector3[] vertices { get { return (Vector3[])_vertices.Clone(); } }
         public int[] triangles { get { return (int[])_triangles.Clone(); } }
+        public Vector2[] uv { get { return (Vector2[])_uv.Clone(); } }
         public int vertexCount { get { return _vertices.Length; } }
         public Bounds bounds { get; set; }
 

@@ -59,9 +59,9 @@ namespace Framework.Graphics {
                 return _tileObject;
             }
             set {
-                // Captured before assignment so a switch between Sprite and GameObject tiles can
-                // be detected; pooled tiles of the old kind could not be reused.
-                System.Type before = _tileObject ? _tileObject.GetType() : null;
+                // Captured before assignment so a change of sprite or prefab can be detected;
+                // pooled tiles still show the old one and could not be reused.
+                Object before = _tileObject;
                 _tileObject = value;
                 if (_tileObject == null) {
                     DestroyTilesImmediate();
@@ -71,7 +71,7 @@ namespace Framework.Graphics {
                 // Bounds are recomputed on every assignment, even for the same kind, because tile
                 // size and spacing depend on them.
                 _tileBounds = TileScrollerUtils.GetObjectBounds(_tileObject);
-                if (before != _tileObject.GetType()) {
+                if (before != _tileObject) {
                     DestroyTilesImmediate();
                     ClearPool();
                 }
@@ -259,7 +259,8 @@ namespace Framework.Graphics {
                 }
                 if (_poolContainer) {
                     foreach (Transform t in _poolContainer) {
-                        Renderer[] rendarers = t.GetComponentsInChildren<Renderer>();
+                        // Pooled tiles are inactive, so inactive renderers are included.
+                        Renderer[] rendarers = t.GetComponentsInChildren<Renderer>(true);
                         foreach (Renderer r in rendarers) {
                             r.sortingOrder = _orderInLayer;
                         }
@@ -270,10 +271,13 @@ namespace Framework.Graphics {
 
         /// <summary>
         /// The pool must exist before DisposeTiles, which pushes any tiles saved with the scene
-        /// back into it.
+        /// back into it; tiles saved under the pool child are taken back first.
         /// </summary>
         void Awake() {
             _pool = new System.Collections.Generic.Stack<GameObject>();
+            foreach (Transform t in GetPoolContainer()) {
+                _pool.Push(t.gameObject);
+            }
             CheckContainer();
             DisposeTiles();
             DrawTiles();

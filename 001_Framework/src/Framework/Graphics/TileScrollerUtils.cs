@@ -24,17 +24,17 @@ namespace Framework.Graphics {
         }
 
         public static Bounds GetBounds(GameObject go) {
-            Bounds bounds = GetBoundsInternal(go);
+            Bounds bounds = GetBoundsInternal(go) ?? new Bounds(Vector3.zero, Vector3.zero);
             bounds.center -= go.transform.position;
             // Center is set to minus the world minimum, and this overwrites the line above.
             bounds.center = -bounds.min;
             return bounds;
         }
 
-        static Bounds GetBoundsInternal(GameObject go) {
+        static Bounds? GetBoundsInternal(GameObject go) {
             Bounds? bounds = GetRenderBounds(go);
             // Only direct children are checked for an active flag, and recursion covers deeper
-            // levels; the root's own renderer is counted even when disabled.
+            // levels; only enabled renderers are counted. Null means none in this subtree.
             foreach (Transform t in go.transform) {
                 if (!t.gameObject.activeSelf) {
                     continue;
@@ -48,19 +48,20 @@ namespace Framework.Graphics {
                         bounds = MergeBounds(bounds.Value, r.bounds);
                     }
                 }
+                Bounds? b = GetBoundsInternal(t.gameObject);
                 if (!bounds.HasValue) {
-                    bounds = GetBoundsInternal(t.gameObject);
+                    bounds = b;
                 }
-                else {
-                    bounds = MergeBounds(bounds.Value, GetBoundsInternal(t.gameObject));
+                else if (b.HasValue) {
+                    bounds = MergeBounds(bounds.Value, b.Value);
                 }
             }
-            return bounds.HasValue ? bounds.Value : new Bounds(Vector3.zero, Vector3.zero);
+            return bounds;
         }
 
         static Bounds? GetRenderBounds(GameObject go) {
             Renderer r = go.GetComponent<Renderer>();
-            if (r != null) {
+            if (r != null && r.enabled) {
                 return r.bounds;
             }
             return null;

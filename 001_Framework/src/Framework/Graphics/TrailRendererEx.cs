@@ -341,10 +341,10 @@ namespace Framework.Graphics
             if (_meshFilter == null)
             {
                 _meshFilter = gameObject.AddComponent<MeshFilter>();
-                _meshFilter.sharedMesh = _mesh = new Mesh();
-                _mesh.name = "TrailRendererEx_" + gameObject.GetInstanceID();
-                _mesh.MarkDynamic();
             }
+            _meshFilter.sharedMesh = _mesh = new Mesh();
+            _mesh.name = "TrailRendererEx_" + gameObject.GetInstanceID();
+            _mesh.MarkDynamic();
 
             meshRenderer.sortingLayerName = _sortingLayer;
             meshRenderer.sortingOrder = _sortingOrder;
@@ -528,10 +528,10 @@ namespace Framework.Graphics
 
             noSinWidthVector *= width * section.width;
 
-            if (_proportionalTextureScale)
+            if (_proportionalTextureScale && width != 0f)
             {
                 // Keeps the texture's aspect on narrow parts: with width 0.5, U is divided by 1,
-                // and with width 2 it is divided by 4.
+                // and with width 2 it is divided by 4. A zero width keeps U as it is.
                 u /= width * 2f;
             }
             AddVertex(position + noSinWidthVector, section.normal, color, distanceFromStartNormalized, u);

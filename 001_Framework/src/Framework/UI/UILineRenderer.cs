@@ -265,10 +265,11 @@ namespace Framework.UI
                             // Streak total length
                             float tl = streakLength;
 
-                            // Normalized length to the texture
-                            if(loopEndStartStreak == true && i == _points.Count - 1)
+                            // Normalized length to the texture; a streak running to the end of the list
+                            // shares the joined length with the head streak for all its points
+                            if(loopEndStartStreak == true && !_points[0].gap && _points.FindIndex(i, q => q.gap) < 0)
                             {
-                                tl = endStartStreakLength;
+                                tl = streakLength = endStartStreakLength;
                             }
                             l /= tl;
 
@@ -313,9 +314,9 @@ namespace Framework.UI
             }
 
             int index = 0;
-            // Inverse of the total length, so Stretch maps the whole path, including gaps, onto u
-            // 0..1.
-            float totalLengthFromStart = 1/_totalLengthFromStart;
+            // Inverse of the length up to the last point, so Stretch maps the whole path, including
+            // gaps, onto u 0..1; the wrap-around entry is not drawn.
+            float totalLengthFromStart = 1/_lengthFromStart[_points.Count - 1];
             for (int i = start + 1; i < _points.Count; i++)
             {
                 Point p = _points[i];

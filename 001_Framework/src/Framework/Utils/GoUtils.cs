@@ -7,7 +7,7 @@ namespace Framework.Utils {
         public static Bounds GetBounds(GameObject go, bool worldBounds = false) {
             Bounds? bounds = GetBoundsInternal(go);
 
-            // With no renderer anywhere, the result is a zero-size box at the object's position.
+            // With no enabled renderer, the result is a zero-size box at the object's position.
             Bounds returnBounds = bounds ?? new Bounds(go.transform.position, Vector3.zero);
             // Only the centre is shifted; size ignores rotation and scale. A centre of (5,2,0)
             // with position (4,0,0) becomes (1,2,0).
@@ -41,13 +41,13 @@ namespace Framework.Utils {
                         MergeBounds(ref bounds, (Bounds)b);
                 }
             }
-            // Null means nothing in this subtree had a renderer.
+            // Null means nothing in this subtree had an enabled renderer.
             return bounds;
         }
 
         private static Bounds? GetRendererBounds(GameObject go) {
             Renderer render = go.GetComponent<Renderer>();
-            if (render != null) {
+            if (render != null && render.enabled) {
                 return render.bounds;
             }
             return null;
