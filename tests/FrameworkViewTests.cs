@@ -92,6 +92,41 @@ public class FrameworkViewTests : System.IDisposable
 
         float k = 1 - Mathf.Pow(0.5f, steps);
         Fw.Near(new Vector3(6 * k, 3 * k, -10), follow.transform.position);
+
+        // A disabled axis holds the camera where it is while the other one keeps following.
+        follow.followHorizontal = false;
+        Vector3 held = follow.transform.position;
+        Host.Wait(0.1f);
+        Assert.Equal(held.x, follow.transform.position.x);
+        Assert.True(follow.transform.position.y > held.y);
+        follow.followVertical = false;
+        held = follow.transform.position;
+        Host.Wait(0.1f);
+        Assert.Equal(held, follow.transform.position);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void PerspectiveCameraMovesToItsZoomAndDepthEvenWhenItsRectIsReadFirst()
+    {
+        CameraEx cam = null;
+        Fw.Boot(() =>
+        {
+            var go = new GameObject("Main Camera") { tag = "MainCamera" };
+            go.AddComponent<Camera>();
+            cam = go.AddComponent<CameraEx>();
+        });
+        float depth = -cam.transform.position.z - 1;
+        Assert.True(depth > 0);
+
+        cam.Zoom = 2;
+        _ = cam.VisibleRect;
+        Host.Frame();
+        Assert.Equal(-(1 + depth / 2), cam.transform.position.z, 4);
+        cam.DefaultDepth = 3;
+        _ = cam.VisibleRect;
+        Host.Frame();
+        Assert.Equal(-(3 + depth / 2), cam.transform.position.z, 4);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -188,8 +223,12 @@ public class FrameworkViewTests : System.IDisposable
 
         Assert.Equal(new Vector3(100, 200, 0), CanvasUtils.CanvasPositionToWorld(canvas, null, new Vector2(100, 200)));
         Assert.Equal("(270.00, -480.00)", CanvasUtils.WorldToCanvasPosition(canvas, cam.camera, new Vector3(2.7f, -4.8f, 0)).ToString());
-        canvas.renderMode = RenderMode.WorldSpace;
+        canvas.renderMode = RenderMode.ScreenSpaceCamera;
         Assert.Equal(new Vector3(100, 200, 0), CanvasUtils.CanvasPositionToWorld(canvas, cam.camera, new Vector2(100, 200)));
+        canvas.worldCamera = cam.camera;
+        Fw.Near(new Vector3(-4.4f, -7.6f, 0), CanvasUtils.CanvasPositionToWorld(canvas, cam.camera, new Vector2(100, 200)));
+        canvas.renderMode = RenderMode.WorldSpace;
+        Fw.Near(new Vector3(-4.4f, -7.6f, 0), CanvasUtils.CanvasPositionToWorld(canvas, cam.camera, new Vector2(100, 200)));
     }
 
     [Fact]

@@ -205,7 +205,7 @@ public class AiController : ConditionalAiController
     
     void OnDrawGizmos()
     {
-        if(!_bot.Alive)
+        if(_bot == null || !_bot.Alive)
             return;
         
         if (_currentSchedule == _aimingSchedule)

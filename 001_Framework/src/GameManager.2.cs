@@ -225,7 +225,7 @@ public class GameManager : MonoBehaviour
     {
         if (rightSide)
         {
-            return RandomHelper.RangeFull(CameraEx.Get.HalfScreenWidth * 0.25f + 1.7f, CameraEx.Get.Right - 1.7f);
+            return RandomHelper.RangeFull(CameraEx.Get.PositionHorizontal + CameraEx.Get.HalfScreenWidth * 0.25f + 1.7f, CameraEx.Get.Right - 1.7f);
         }
         return RandomHelper.RangeFull(CameraEx.Get.Left + 1.7f, CameraEx.Get.PositionHorizontal - CameraEx.Get.HalfScreenWidth * 0.25f - 1.7f);
     }

@@ -57,6 +57,7 @@ public class Hud : MonoBehaviour
     {
         txtScore.text = GameManager.main.ScoresManager.score.ToString();
         // From() makes the text pop from 1.4 scale down to its normal size.
+        txtScore.transform.localScale = Vector3.one;
         txtScore.transform.DOScale(1.4f, 0.3f).From();
     }
 }

@@ -62,8 +62,7 @@ namespace Framework.View
 
 		/// <summary>
 		/// Setting zero gives an infinite InvZoom and orthographic size. Orthographic cameras
-		/// resize at once; perspective ones wait for the next Update, which calls CalculateFitSize
-		/// because the zoom flag is set.
+		/// resize at once; perspective ones refit at once through CalculateFitSize.
 		/// </summary>
 		public float Zoom
 		{
@@ -76,6 +75,10 @@ namespace Framework.View
 				if(InternalCamera.orthographic)
 				{
 					InternalCamera.orthographicSize = _fitedOrthoSize * _invZoom;
+				}
+				else
+				{
+					CalculateFitSize();
 				}
 			}
 		}
@@ -422,15 +425,15 @@ namespace Framework.View
 		public float OrthoUnitsPerPixel
 		{
 			get {
-				Vector3 A = Camera.ScreenToWorldPoint(Vector3.zero);
+				Vector3 A = InternalCamera.ScreenToWorldPoint(Vector3.zero);
 				Vector3 B;
 				if(axis == CameraAxis.YZ)
 				{
-					B = Camera.ScreenToWorldPoint(Vector3.up);
+					B = InternalCamera.ScreenToWorldPoint(Vector3.up);
 				}
 				else
 				{
-					B = Camera.ScreenToWorldPoint(Vector3.right);
+					B = InternalCamera.ScreenToWorldPoint(Vector3.right);
 				}
 				return Vector3.Distance(A, B);
 			}
@@ -756,10 +759,12 @@ namespace Framework.View
 			get { 
 				return _defaultDepth; 
 			} 
-			// Marks zoom as changed so the next Update refits the camera at the new depth.
+			// Refits the camera at the new depth at once; marking zoom as changed rebuilds the
+			// rect or planes on their next read.
 			set {
 				_defaultDepth = value; 
 				_zoomChanged = true; 
+				CalculateFitSize();
 			} 
 		}
 

@@ -151,20 +151,20 @@ namespace Framework.View
 					if(axis == CameraAxis.XY)
 					{
 						_camPos.z = camPos.z;
-						_camPos.x += offsetHorizontal;
-						_camPos.y += offsetVertical;
+						_camPos.x = followHorizontal ? _camPos.x + offsetHorizontal : camPos.x;
+						_camPos.y = followVertical ? _camPos.y + offsetVertical : camPos.y;
 					}
 					else if(axis == CameraAxis.XZ)
 					{
 						_camPos.y = camPos.y;
-						_camPos.x += offsetHorizontal;
-						_camPos.z += offsetVertical;
+						_camPos.x = followHorizontal ? _camPos.x + offsetHorizontal : camPos.x;
+						_camPos.z = followVertical ? _camPos.z + offsetVertical : camPos.z;
 					}
 					else
 					{
 						_camPos.x = camPos.x;
-						_camPos.y += offsetHorizontal;
-						_camPos.z += offsetVertical;
+						_camPos.y = followHorizontal ? _camPos.y + offsetHorizontal : camPos.y;
+						_camPos.z = followVertical ? _camPos.z + offsetVertical : camPos.z;
 					}
 
 					// The step is smoothness times dt, clamped to [0,1]. Example: 1.0 at dt 0.016
@@ -179,7 +179,7 @@ namespace Framework.View
 
 		/// <summary>
 		/// Offset is applied before influence, so influence scales both. A disabled axis
-		/// contributes 0, which pulls the average toward 0 instead of holding the camera still.
+		/// contributes 0; FollowTargets then keeps the camera's own position on it.
 		/// </summary>
 		private void CalcMove(CameraTarget target, ref Vector2 targetPos)
 		{

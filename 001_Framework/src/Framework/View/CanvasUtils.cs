@@ -5,14 +5,14 @@ namespace Framework.View
 	public class CanvasUtils 
 	{
 		/// <summary>
-		/// The ray-plane projection is used only for overlay canvases and for camera canvases
-		/// without a camera. Otherwise the input is returned unchanged as a Vector3.
+		/// Overlay canvases and camera canvases without a camera lie in screen space, so the input
+		/// is returned unchanged as a Vector3. Otherwise it is projected onto the canvas plane.
 		/// </summary>
 		public static Vector3 CanvasPositionToWorld(Canvas canvas, Camera camera, Vector2 position) 
 		{
 
 			Vector3 v = position;
-			if (canvas.renderMode == RenderMode.ScreenSpaceOverlay || (canvas.renderMode == RenderMode.ScreenSpaceCamera && canvas.worldCamera == null)) 
+			if (!(canvas.renderMode == RenderMode.ScreenSpaceOverlay || (canvas.renderMode == RenderMode.ScreenSpaceCamera && canvas.worldCamera == null))) 
 			{
 				RectTransform canvasRect = canvas.transform as RectTransform;
 				
