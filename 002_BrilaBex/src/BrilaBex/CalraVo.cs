@@ -99,21 +99,19 @@ namespace BrilaBex {
                 StartCoroutine(CrossPromo.Init());
             }
 
-            // The handler is subscribed before Start2 initializes the SDK so the event cannot be
-            // missed. It unsubscribes itself after the first call.
-            MoPubManager.OnSdkInitalizedEvent += OnMoPubInititalized;
+            // The handler is subscribed before InitializeMoPub initializes the SDK so the event cannot
+            // be missed. It unsubscribes itself after the first call.
+            MoPubManager.OnSdkInitalizedEvent += OnMoPubInitialized;
 
-            Start2();
+            InitializeMoPub();
         }
 
         void Start () {
         }
 
-        void Start2 () {
-            // 1. Determine ad unit id to user for MoPub initialization
-            AdvertUnits units = null;
-
-            units = _settings.androidAdUnits;
+        void InitializeMoPub () {
+            // Determine the ad unit id to use for MoPub initialization
+            AdvertUnits units = _settings.androidAdUnits;
             // Debug units need both the setting and a debug build. Release builds always use the
             // configured Android units.
             if (_settings.debugAds && UnityEngine.Debug.isDebugBuild) {
@@ -139,9 +137,9 @@ namespace BrilaBex {
             MoPubAndroid.InitializeSdk(adUnit);
         }
 
-        void OnMoPubInititalized (string adUnity) {
+        void OnMoPubInitialized (string adUnitId) {
             Debug.Log($"[{nameof(CalraVo)}] MoPub Initialized");
-            MoPubManager.OnSdkInitalizedEvent -= OnMoPubInititalized;
+            MoPubManager.OnSdkInitalizedEvent -= OnMoPubInitialized;
 
             StartCoroutine(InitializeGDPR());
         }
@@ -174,8 +172,7 @@ namespace BrilaBex {
             TenjinWrapper.SetConsent(finalConsentStatus);
 
             Debug.Log($"[{nameof(CalraVo)}] Initializing Ads");
-            AdvertUnits units = null;
-            units = _settings.androidAdUnits;
+            AdvertUnits units = _settings.androidAdUnits;
             if (_settings.debugAds && UnityEngine.Debug.isDebugBuild) {
                 units = _debugAdUnits;
             }

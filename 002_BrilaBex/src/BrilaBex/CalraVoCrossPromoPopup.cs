@@ -183,14 +183,14 @@ namespace BrilaBex {
                 return;
             }
 
-            float imageWidthToHeight = (float)adImage.sprite.texture.width / (float)adImage.sprite.texture.height;
+            float imageWidthToHeight = (float)adImage.sprite.texture.width / adImage.sprite.texture.height;
 
             // Each margin is subtracted twice. For example, a canvas 1000 high with marginTop 50
             // and marginBottom 0 leaves 900.
-            float screenHeightToWidth = ScreenHeight - ((marginTop + marginBottom) * 2);
-            float screenWidthToHeight = ScreenWidth - ((marginLeft + marginRight) * 2);
+            float availableHeight = ScreenHeight - ((marginTop + marginBottom) * 2);
+            float availableWidth = ScreenWidth - ((marginLeft + marginRight) * 2);
 
-            float screenWidthScreenHeightAspect = screenWidthToHeight / screenHeightToWidth;
+            float availableWidthToHeight = availableWidth / availableHeight;
 
             Vector2 newSize;
             Vector3 newPos = new Vector3();
@@ -198,14 +198,14 @@ namespace BrilaBex {
             // If the free area is wider than the image, the image fills the height. For example, a
             // 1600x900 area with a square image gives 900x900. Fitting to height offsets only y,
             // and fitting to width offsets only x.
-            if (screenWidthScreenHeightAspect > imageWidthToHeight) {
+            if (availableWidthToHeight > imageWidthToHeight) {
                 // fit to height
                 newPos.y = marginBottom - marginTop;
-                newSize = new Vector2(screenHeightToWidth * imageWidthToHeight, screenHeightToWidth);
+                newSize = new Vector2(availableHeight * imageWidthToHeight, availableHeight);
             } else {
                 // fit to width
                 newPos.x = marginLeft - marginRight;
-                newSize = new Vector2(screenWidthToHeight, screenWidthToHeight * (float)adImage.sprite.texture.height / (float)adImage.sprite.texture.width);
+                newSize = new Vector2(availableWidth, availableWidth * adImage.sprite.texture.height / adImage.sprite.texture.width);
             }
             
             adImage.rectTransform.anchoredPosition = newPos;
