@@ -16,7 +16,7 @@ namespace Framework.UI
         private bool _fading;
 
         private float _totalDuration;
-        private float _elapsedDuration;
+        private float _remainingDuration;
         private float _fromAlpha;
         private float _toAlpha;
         private Action _onComplete;
@@ -60,9 +60,9 @@ namespace Framework.UI
             _onComplete = onComplete;
             _destroyWhenFinished = destroyWhenFinished;
 
-            // _elapsedDuration counts down from duration to zero; e.g. 2s with 0.5s left gives
+            // _remainingDuration counts down from duration to zero; e.g. 2s with 0.5s left gives
             // ratio 0.75.
-            _elapsedDuration = _totalDuration = duration;
+            _remainingDuration = _totalDuration = duration;
             _fromAlpha = fromAlpha;
             _toAlpha = toAlpha;
 
@@ -89,15 +89,15 @@ namespace Framework.UI
             {
                 // smoothDeltaTime is used, so the fade length only approximates wall time when
                 // frame times vary.
-                _elapsedDuration -= Time.smoothDeltaTime;
-                if (_elapsedDuration <= 0.0f)
+                _remainingDuration -= Time.smoothDeltaTime;
+                if (_remainingDuration <= 0.0f)
                 {
-                    _elapsedDuration = 0.0f;
+                    _remainingDuration = 0.0f;
                     _fading = false;
                 }
 
                 // A zero or negative duration snaps straight to toAlpha on the first Update.
-                float ratio = _totalDuration > 0.0f ? 1.0f - (_elapsedDuration / _totalDuration) : 1.0f;
+                float ratio = _totalDuration > 0.0f ? 1.0f - (_remainingDuration / _totalDuration) : 1.0f;
                 Color color = _image.color;
                 color.a = Mathf.Lerp(_fromAlpha, _toAlpha, ratio);
                 _image.color = color;

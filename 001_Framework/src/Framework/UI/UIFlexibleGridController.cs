@@ -99,7 +99,7 @@ namespace Framework.UI
                 return;
             }
 
-            if (HasSizedChanged() == false)
+            if (HasSizeChanged() == false)
             {
                 return;
             }
@@ -120,7 +120,7 @@ namespace Framework.UI
             }
         }
 
-        private bool HasSizedChanged()
+        private bool HasSizeChanged()
         {
             return _lastHeight != Rt.rect.height || _lastWidth != Rt.rect.width;
         }
@@ -138,7 +138,7 @@ namespace Framework.UI
                 availableWidth -= (Glg.constraintCount * Glg.spacing.x);
             }
 
-            float cellWidth = (availableWidth / (float)Glg.constraintCount);
+            float cellWidth = (availableWidth / Glg.constraintCount);
 
             if (keepDefaultSpacing == false)
             {
@@ -183,8 +183,7 @@ namespace Framework.UI
 
         private void UpdateFixedRowCount()
         {
-            // Mirror of the column case: the size taken along the constrained axis is stored in
-            // cellWidth even though it runs vertically.
+            // Mirror of the column case, along the vertical axis.
             var availableHeight = Rt.rect.height - Glg.padding.top - Glg.padding.bottom;
 
             if (keepDefaultSpacing)
@@ -192,12 +191,12 @@ namespace Framework.UI
                 availableHeight -= (Glg.constraintCount * Glg.spacing.y);
             }
 
-            float cellHeight;
-            var cellWidth = (availableHeight / (float)Glg.constraintCount);
+            float cellWidth;
+            var cellHeight = (availableHeight / Glg.constraintCount);
 
             if (!keepDefaultSpacing)
             {
-                cellWidth = (int) cellWidth;
+                cellHeight = (int) cellHeight;
             }
 
             if (aspectRatioFromTransform != null)
@@ -207,24 +206,23 @@ namespace Framework.UI
                 var aspectWidth = _corners[3].x - _corners[0].x;
                 var aspectHeight = _corners[2].y - _corners[3].y;
 
-                cellHeight = (cellWidth * aspectWidth) / aspectHeight;
+                cellWidth = (cellHeight * aspectWidth) / aspectHeight;
             }
             else
             {
                 // Divides rather than multiplies, so cellAspectRatio keeps its height/width
                 // meaning; a zero ratio divides by zero.
-                cellHeight = cellWidth / cellAspectRatio;
+                cellWidth = cellHeight / cellAspectRatio;
             }
 
             var cz = Glg.cellSize;
-            // The names are swapped here: the value along the constrained axis goes to cell y.
-            cz.x = cellHeight;
-            cz.y = cellWidth;
+            cz.x = cellWidth;
+            cz.y = cellHeight;
             Glg.cellSize = cz;
             
             if (keepDefaultSpacing == false && Glg.constraintCount != 1)
             {
-                float newSpacingY = (availableHeight - (cellWidth * Glg.constraintCount)) / (Glg.constraintCount - 1);
+                float newSpacingY = (availableHeight - (cellHeight * Glg.constraintCount)) / (Glg.constraintCount - 1);
 
                 var sz = Glg.spacing;
                 sz.y = newSpacingY;

@@ -316,7 +316,7 @@ namespace Framework.UI
             int index = 0;
             // Inverse of the length up to the last point, so Stretch maps the whole path, including
             // gaps, onto u 0..1; the wrap-around entry is not drawn.
-            float totalLengthFromStart = 1/_lengthFromStart[_points.Count - 1];
+            float inverseTotalLength = 1/_lengthFromStart[_points.Count - 1];
             for (int i = start + 1; i < _points.Count; i++)
             {
                 Point p = _points[i];
@@ -349,8 +349,8 @@ namespace Framework.UI
                 if (textureMode == TextureMode.Stretch)
                 {
                     // Stretch texture across the whole geometry, this not taking into account the gaps
-                    float rectSizeRelativeToTexture1 = _lengthFromStart[i - 1] * totalLengthFromStart;
-                    float rectSizeRelativeToTexture2 = _lengthFromStart[i] * totalLengthFromStart;
+                    float rectSizeRelativeToTexture1 = _lengthFromStart[i - 1] * inverseTotalLength;
+                    float rectSizeRelativeToTexture2 = _lengthFromStart[i] * inverseTotalLength;
 
                     verts[0].uv0 = new Vector2(rectSizeRelativeToTexture1, 0);
                     verts[1].uv0 = new Vector2(rectSizeRelativeToTexture2, 0);

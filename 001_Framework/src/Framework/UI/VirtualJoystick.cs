@@ -68,8 +68,7 @@ namespace Framework.UI
         {
             get
             {
-                bool _true = true;
-                return (!_active && _lastActive == _true);
+                return (!_active && _lastActive);
             }
         }
 
@@ -111,16 +110,16 @@ namespace Framework.UI
             {
                 // In the editor the graphics stay visible so they can be edited; in play mode they
                 // are hidden until touched.
-                bool blockRaycast = !Application.isPlaying;
+                bool showGraphics = !Application.isPlaying;
 
                 if (knob)
                 {
-                    knob.gameObject.SetActive(blockRaycast);
+                    knob.gameObject.SetActive(showGraphics);
                 }
 
                 if (background)
                 {
-                    background.gameObject.SetActive(blockRaycast);
+                    background.gameObject.SetActive(showGraphics);
                 }
             }
             else
@@ -237,8 +236,7 @@ namespace Framework.UI
             var rh = scaler.referenceResolution.y / Screen.height;
 
             var scale = Mathf.Lerp(rw, rh, scaler.matchWidthOrHeight);
-            var cp = new Vector2(screenPoint.x * scale, screenPoint.y * scale);
-            return cp;
+            return new Vector2(screenPoint.x * scale, screenPoint.y * scale);
         }
 
         protected Vector2 CanvasToScreen(Vector2 canvasPoint)
@@ -249,8 +247,7 @@ namespace Framework.UI
             var rh = scaler.referenceResolution.y / Screen.height;
 
             var scale = Mathf.Lerp(rw, rh, scaler.matchWidthOrHeight);
-            var cp = new Vector2(canvasPoint.x / scale, canvasPoint.y / scale);
-            return cp;
+            return new Vector2(canvasPoint.x / scale, canvasPoint.y / scale);
         }
 
         protected virtual void OnDrag(PointerEventData eventData)

@@ -126,17 +126,17 @@ namespace Framework.View
 			get { return Get.camera; }
 		}
 
-		private Camera _camer;
+		private Camera _camera;
 		private Camera InternalCamera
 		{
 			get
 			{
-				if (_camer == null)
+				if (_camera == null)
 				{
-					_camer = GetComponent<Camera>();
+					_camera = GetComponent<Camera>();
 				}
 
-				return _camer;
+				return _camera;
 			}
 		}
 
@@ -452,11 +452,11 @@ namespace Framework.View
 		/// </summary>
 		private void CalculateFrustumPlanes()
 		{
-			// Uses _camer, which is filled only after InternalCamera has been read; Awake and
+			// Uses _camera, which is filled only after InternalCamera has been read; Awake and
 			// Update always read it first.
-			_frustumPlanes = GeometryUtility.CalculateFrustumPlanes(_camer);
+			_frustumPlanes = GeometryUtility.CalculateFrustumPlanes(_camera);
 			_zoomChanged = false;
-			_lastCameraPosition = _camer.transform.position;
+			_lastCameraPosition = _camera.transform.position;
 		}
 
         public Vector2 GetFrustumSize(float depthPositionWorld)
@@ -466,7 +466,7 @@ namespace Framework.View
             // Example: FOV 60 at distance 10 gives a height of 2 * 10 * tan(30°), about 11.55.
             float distance = Mathf.Abs(depthPositionWorld-Depth);
             size.y = 2.0f * distance * Mathf.Tan(InternalCamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
-            size.x = size.y * _camer.aspect;
+            size.x = size.y * _camera.aspect;
             return size;
         }
 
@@ -491,7 +491,7 @@ namespace Framework.View
 
             Rect rect = new Rect();
 
-            Vector3 pos = _camer.transform.position;
+            Vector3 pos = _camera.transform.position;
             if (axis == CameraAxis.YZ)
             {
                 rect.xMin = pos.y - frustumSize.x;
@@ -672,10 +672,9 @@ namespace Framework.View
 				// Fitting world space units in width
 				// result based on width size
 				
-				float dww = dh;
 				float dhh = dw / aspect;
 				
-				float h = Mathf.Lerp(dhh, dww, fitWidthOrHeight);
+				float h = Mathf.Lerp(dhh, dh, fitWidthOrHeight);
 				camera.orthographicSize = h * _invZoom;
 				_fitedOrthoSize = h;
 			}

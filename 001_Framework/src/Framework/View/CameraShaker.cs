@@ -10,8 +10,8 @@ namespace Framework.View
 		private Vector3 _offset;
 		
 		private float _power;
-		private float _time;
-		private float _startTime;
+		private float _timeLeft;
+		private float _duration;
 
 		[Tooltip("Restore saved, in Shake method, camera position when shaking is finished")]
 		public bool restorePositionWhenFinished = false;
@@ -60,7 +60,7 @@ namespace Framework.View
 			_active = true;
 			_savedCameraPosition = transform.position;
 			this._power = power;
-			this._time = _startTime = time;
+			this._timeLeft = _duration = time;
 		}
 		
 		public void ShakeFromPoint(Vector3 point, float radius, float maxPower, float time)
@@ -114,15 +114,15 @@ namespace Framework.View
 		public override void PostFixedUpdate()
 		{
 			if(!_active) return;
-			if(_time > 0)
+			if(_timeLeft > 0)
 			{
 				float randomAngle = UnityEngine.Random.value * Mathf.PI * 2;
 				// Amplitude decays linearly from _power to 0 over the shake time. Each offset is
 				// added to the position and never undone, so the camera drifts unless the position
 				// is restored or something else resets it.
-				float j = _time / _startTime * _power;
-				float x = Mathf.Cos(randomAngle) * j;
-				float y = Mathf.Sin(randomAngle) * j;
+				float amplitude = _timeLeft / _duration * _power;
+				float x = Mathf.Cos(randomAngle) * amplitude;
+				float y = Mathf.Sin(randomAngle) * amplitude;
 				_offset.Set(0, 0, 0);
 				if(this._camera.axis == CameraAxis.YZ)
 				{
@@ -140,7 +140,7 @@ namespace Framework.View
 				{
 					_offset.z = y;
 				}
-				_time -= Time.fixedDeltaTime;
+				_timeLeft -= Time.fixedDeltaTime;
 				transform.position += _offset;
 			}
 			else

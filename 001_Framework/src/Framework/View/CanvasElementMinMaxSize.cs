@@ -141,10 +141,10 @@ namespace Framework.View
 
 			if (bChangeY || bChangeX)
 			{
-				float newHeight = bChangeX == true ? DpToPixelsScreen(widthDp) : _tr.sizeDelta.x;
-				float newWidth = bChangeY == true ? DpToPixelsScreen(heightDp) : _tr.sizeDelta.y;
+				float newWidth = bChangeX == true ? DpToPixelsScreen(widthDp) : _tr.sizeDelta.x;
+				float newHeight = bChangeY == true ? DpToPixelsScreen(heightDp) : _tr.sizeDelta.y;
 
-				SetScale(newHeight, newWidth);
+				SetScale(newWidth, newHeight);
 			}
 			else
 			{

@@ -49,10 +49,10 @@ namespace Framework.View
 
 			// Example: a screen 12 units wide with a design width of 1000 px at 100 pixels per
 			// unit gives a delta of 2. With a stretch of 0.5, the width is 2 + 1 = 3.
-			float _screenWidthDelta = (float)(camera.ScreenWidth - camera.designSize.x/camera.pixelsPerUnit);
-			float _screenHeightDelta = (float)(camera.ScreenHeight - camera.designSize.y/camera.pixelsPerUnit);
+			float screenWidthDelta = camera.ScreenWidth - camera.designSize.x/camera.pixelsPerUnit;
+			float screenHeightDelta = camera.ScreenHeight - camera.designSize.y/camera.pixelsPerUnit;
 
-			_sprite.SetWidthHeight(defaultWidth + _screenWidthDelta * xAxisStretch, defaultHeight + _screenHeightDelta * yAxisStretch);
+			_sprite.SetWidthHeight(defaultWidth + screenWidthDelta * xAxisStretch, defaultHeight + screenHeightDelta * yAxisStretch);
 		}
 	}
 }
