@@ -269,8 +269,7 @@ namespace Framework.Audio
 
 		private void Start()
 		{
-			AudioSourceDefaultParameters defParams = null;
-			defParams = _player.audioSettings;
+			AudioSourceDefaultParameters defParams = _player.audioSettings;
 			if (defParams != null)
 			{
 				if (_useDefault3DSettings)
@@ -332,8 +331,7 @@ namespace Framework.Audio
 		/// </summary>
 		internal void InternalReset()
 		{
-			AudioSourceDefaultParameters defParams = null;
-			defParams = _player.audioSettings;
+			AudioSourceDefaultParameters defParams = _player.audioSettings;
 			if (defParams != null)
 			{
 				if (_useDefault3DSettings)

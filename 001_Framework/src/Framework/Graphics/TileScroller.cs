@@ -396,8 +396,8 @@ namespace Framework.Graphics {
             int length_y = (int)Mathf.Ceil(_height / _tileHeight) + 1;
             // Half the count, used to centre the grid on the container origin; with 5 columns the
             // index range 0..5 becomes -2..3.
-            float center_x = (long)(length_x >> 1);
-            float center_y = (long)(length_y >> 1);
+            float center_x = length_x >> 1;
+            float center_y = length_y >> 1;
             // With tiling off the loop still runs once, index 0, giving a single row or column at
             // the origin.
             if (_tileX == false) {

@@ -504,7 +504,7 @@ namespace Framework.Graphics
             // width curve.
             var widthVector = trail.GetRightVectorAtSection(index, _facing, this._moveDirection);
 
-            var noSinWidthVector = widthVector;
+            var halfWidthVector = widthVector;
 
             var position = section.position;
             var color = GetColorAtVertex(distanceFromStartNormalized);
@@ -518,7 +518,7 @@ namespace Framework.Graphics
             if (_enableSinWidth)
             {
                 var s = Mathf.Abs(Mathf.Sin(u * _sinWidthSpeed) * _sinWidthStrength);
-                noSinWidthVector *= s;
+                halfWidthVector *= s;
             }
 
             if (section.offset != 0)
@@ -526,7 +526,7 @@ namespace Framework.Graphics
                 position += widthVector * section.offset;
             }
 
-            noSinWidthVector *= width * section.width;
+            halfWidthVector *= width * section.width;
 
             if (_proportionalTextureScale && width != 0f)
             {
@@ -534,8 +534,8 @@ namespace Framework.Graphics
                 // and with width 2 it is divided by 4. A zero width keeps U as it is.
                 u /= width * 2f;
             }
-            AddVertex(position + noSinWidthVector, section.normal, color, distanceFromStartNormalized, u);
-            AddVertex(position - noSinWidthVector, section.normal, color, distanceFromStartNormalized, u);
+            AddVertex(position + halfWidthVector, section.normal, color, distanceFromStartNormalized, u);
+            AddVertex(position - halfWidthVector, section.normal, color, distanceFromStartNormalized, u);
         }
 
         /// <summary>
