@@ -51,8 +51,7 @@ namespace Framework.Localization
 				using (AndroidJavaClass cls_Locale = new AndroidJavaClass("java.util.Locale"))
 				using (AndroidJavaObject obj_Locale = cls_Locale.CallStatic<AndroidJavaObject>("getDefault"))
 				{
-					string countryCode = obj_Locale.Call<string>("getLanguage");
-					return countryCode;
+					return obj_Locale.Call<string>("getLanguage");
 				}
 			}
 			catch (System.Exception)

@@ -17,9 +17,9 @@ namespace Framework.Localization
 			var worksheetNodes = XmlUtils.GetChildNodes(doc.DocumentElement, "Worksheet");
             foreach (var node in worksheetNodes)
 			{
-				var wid = new Worksheet();
-				wid.Parse(node);
-				worksheets.Add(wid);
+				var worksheet = new Worksheet();
+				worksheet.Parse(node);
+				worksheets.Add(worksheet);
 			}
 		}
 	}

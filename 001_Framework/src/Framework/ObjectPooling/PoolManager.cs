@@ -63,7 +63,7 @@ namespace Framework.ObjectPooling
         /// <summary>
         /// Assumes the prefab has a PoolObject; callers check that first.
         /// </summary>
-        private PoolObject InstatiatePrefab(GameObject prefab)
+        private PoolObject InstantiatePrefab(GameObject prefab)
         {
             var go = Instantiate(prefab);
             var obj = go.GetComponent<PoolObject>();
@@ -142,7 +142,7 @@ namespace Framework.ObjectPooling
                 var pool = GetPool(poolObj.PrefabId);
                 for (int j = 0; j < item.count; j++)
                 {
-                    poolObj = InstatiatePrefab(item.prefab);
+                    poolObj = InstantiatePrefab(item.prefab);
                     DeactivateObject(poolObj, pool);
                 }
             }
@@ -329,7 +329,7 @@ namespace Framework.ObjectPooling
             else
             {
                 // Create from prefab
-                obj = InstatiatePrefab(prefab);
+                obj = InstantiatePrefab(prefab);
             }
 
             obj.inThePool = false;

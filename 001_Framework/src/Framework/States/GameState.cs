@@ -254,12 +254,12 @@ namespace Framework.States
 		/// <summary>
 		/// Only the active (top) state can pop itself; returns false and does nothing otherwise.
 		/// </summary>
-		public bool PopMe(PopOptions returnData = null)
+		public bool PopMe(PopOptions options = null)
 		{
 			GameState state = _stateManager.ActiveState;
 			if (state == this)
 			{
-				_stateManager.PopState(returnData);
+				_stateManager.PopState(options);
 				return true;
 			}
 			return false;

@@ -425,7 +425,7 @@ namespace Framework.States
 
 		/// <summary>
 		/// Fills unset options from the top state's definition. Returns the state while its exit
-		/// animations run, or the FinilizePopState result, which is null for auto-created states
+		/// animations run, or the FinalizePopState result, which is null for auto-created states
 		/// and when the stack is empty.
 		/// </summary>
 		GameState InternalPopState(PopOptions options, ReturnData returnData)
@@ -455,7 +455,7 @@ namespace Framework.States
 
 				if (!options.fastPop.Value)
 				{
-					List<IGameStateAnimation> outAnimations = state._stateDefinition.exitAnimations.Cast<IGameStateAnimation>().ToList();
+					List<IGameStateAnimation> outAnimations = state._stateDefinition.exitAnimations.ToList();
 					if (options.additionalExitAnimations != null)
 					{
 						outAnimations.AddRange(options.additionalExitAnimations);
@@ -506,13 +506,13 @@ namespace Framework.States
 					}
 				}
 
-				return FinilizePopState(state.StateType, returnData);
+				return FinalizePopState(state.StateType, returnData);
 			}
 
 			return null;
 		}
 
-		GameState FinilizePopState(Type currentStateType, ReturnData returnData = null)
+		GameState FinalizePopState(Type currentStateType, ReturnData returnData = null)
 		{
 			GameState lastPopedState = _states.Pop();
 			if (lastPopedState.Paused)
@@ -558,7 +558,7 @@ namespace Framework.States
 
 		void RunStateEnterAnimations(GameStateDefinition stateDef, GameState state, PushOptions options)
 		{
-			var inAnimations = stateDef.enterAnimations.Cast<IGameStateAnimation>().ToList(); ;
+			var inAnimations = stateDef.enterAnimations.ToList();
 
 			foreach (IGameStateAnimation animation in stateDef.enterAnimations)
 			{
@@ -766,7 +766,7 @@ namespace Framework.States
 				}
 				else
 				{
-					FinilizePopState(state.StateType, returnData);
+					FinalizePopState(state.StateType, returnData);
 					// Decremented only after finalizing, so queued commands see the stack with
 					// this state already removed.
 					--_numOutAnimations;
