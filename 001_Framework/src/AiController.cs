@@ -183,10 +183,10 @@ public class AiController : ConditionalAiController
     {
         // Difficulty rises linearly and is full at a score of 12. Example: a score of 6 gives 0.5,
         // so the minimum wait is 0.635 s.
-        float diff = Mathf.Clamp01(GameManager.main.ScoresManager.score.Value/12f);
-        _currentMinWaitingTime = Mathf.Lerp(MIN_DIFFICULTY_WAITING[0], MIN_DIFFICULTY_WAITING[1], diff);
-        _currentMaxWaitingTime = Mathf.Lerp(MAX_DIFFICULTY_WAITING[0], MAX_DIFFICULTY_WAITING[1], diff);
-        _currentShootSpreading = Mathf.Lerp(SHOOT_SPREADING[0], SHOOT_SPREADING[1], diff);
+        float difficulty = Mathf.Clamp01(GameManager.main.ScoresManager.score.Value/12f);
+        _currentMinWaitingTime = Mathf.Lerp(MIN_DIFFICULTY_WAITING[0], MIN_DIFFICULTY_WAITING[1], difficulty);
+        _currentMaxWaitingTime = Mathf.Lerp(MAX_DIFFICULTY_WAITING[0], MAX_DIFFICULTY_WAITING[1], difficulty);
+        _currentShootSpreading = Mathf.Lerp(SHOOT_SPREADING[0], SHOOT_SPREADING[1], difficulty);
 
         if (!_bot.Alive)
         {
@@ -212,7 +212,7 @@ public class AiController : ConditionalAiController
         {
             // Gizmo showing the planned throw direction while the bot is aiming.
             Gizmos.color = new Color(255/255f, 225/255f, 0/255f); //FFE100FF
-            Vector3 rotationVector = ((Vector3)Vector2Utils.FromPolar(_calculatedAngle, 1));
+            Vector3 rotationVector = Vector2Utils.FromPolar(_calculatedAngle, 1);
             Gizmos.DrawLine(_bot.transform.position, _bot.transform.position + rotationVector);
         }
     }

@@ -63,11 +63,11 @@ public class BonusManager : MonoBehaviour
 
     private void MakeHpBonus()
     {
-        var gameObject = Instantiate(hpBonusPrefab);
-        gameObject.transform.SetParent(transform);
-        gameObject.transform.position = GetPositionForBonus();
+        var bonus = Instantiate(hpBonusPrefab);
+        bonus.transform.SetParent(transform);
+        bonus.transform.position = GetPositionForBonus();
 
-        _hpBonuses.Add(gameObject);
+        _hpBonuses.Add(bonus);
     }
 
     private Vector3 GetPositionForBonus()

@@ -17,9 +17,9 @@ public class CloudManager : MonoBehaviour
     void Start()
     {
         _clouds = new List<GameObject>();
-        int num = RandomHelper.RangeFullInt(minClouds, maxClouds);
+        int cloudCount = RandomHelper.RangeFullInt(minClouds, maxClouds);
 
-        for (int i = 0; i < num; ++i)
+        for (int i = 0; i < cloudCount; ++i)
         {
             int index = RandomHelper.Int(cloudPrefabs.Length);
 

@@ -205,7 +205,7 @@ public class GameManager : MonoBehaviour
 
     public float GetTowerRandomY()
     {
-        return CameraEx.Get.Bottom + RandomHelper.RangeFull(2.5f, 5f);
+        return CameraEx.Get.Bottom + RandomHelper.RangeFull(Tower.TOWER_MIN_HEIGHT, Tower.TOWER_MAX_HEIGHT);
     }
 
     private float GetEnemyTowerRandomX()
@@ -225,9 +225,9 @@ public class GameManager : MonoBehaviour
     {
         if (rightSide)
         {
-            return RandomHelper.RangeFull(CameraEx.Get.PositionHorizontal + CameraEx.Get.HalfScreenWidth * 0.25f + 1.7f, CameraEx.Get.Right - 1.7f);
+            return RandomHelper.RangeFull(CameraEx.Get.PositionHorizontal + CameraEx.Get.HalfScreenWidth * 0.25f + Tower.WIDTH_BOUNDS_OFFSET, CameraEx.Get.Right - Tower.WIDTH_BOUNDS_OFFSET);
         }
-        return RandomHelper.RangeFull(CameraEx.Get.Left + 1.7f, CameraEx.Get.PositionHorizontal - CameraEx.Get.HalfScreenWidth * 0.25f - 1.7f);
+        return RandomHelper.RangeFull(CameraEx.Get.Left + Tower.WIDTH_BOUNDS_OFFSET, CameraEx.Get.PositionHorizontal - CameraEx.Get.HalfScreenWidth * 0.25f - Tower.WIDTH_BOUNDS_OFFSET);
     }
 
     private void KillEnemies(bool withAnimation)

@@ -60,7 +60,7 @@ public class LoadingMenu : GameState
         
         // Cancelling the same id first keeps a single pending reminder, pushed back one day on
         // each launch.
-        NotificationManager.Cancel(242);
+        NotificationManager.Cancel(notificationParams.Id);
         NotificationManager.SendCustom(notificationParams);
     }
 }

@@ -104,10 +104,10 @@ public class MainMenu : GameState
 
         CalraVo.Ads.ShowBanner();
     }
-    void InitCheckableButton(GameObject button, bool flag)
+    void InitCheckableButton(GameObject button, bool isChecked)
     {
         CheckableButton cb = button.GetComponent<CheckableButton>();
-        cb.Checked = flag;
+        cb.Checked = isChecked;
     }
 
     public override void OnCleanUp()

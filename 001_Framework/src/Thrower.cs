@@ -91,9 +91,8 @@ public class Thrower: MonoBehaviour
 
             Vector3 begin = hip2.transform.position;
             Vector3 end = hip2.endPosition;
-            float angle = Vector2Utils.Angle(end - begin) * Mathf.Deg2Rad + 
+            return Vector2Utils.Angle(end - begin) * Mathf.Deg2Rad + 
                           (transform.localRotation.y > 0 ? -Mathf.PI * 0.5f : Mathf.PI * 0.5f);
-            return angle;
         }
     }
 
@@ -136,9 +135,9 @@ public class Thrower: MonoBehaviour
 
     /// <summary>
     /// Damage always reaches the tower first, even for limbs with no reaction; leg hits only
-    /// animate, hand and other hits also push the view target along the hit normal.
+    /// animate, hand and other hits also push the view target along the hit velocity.
     /// </summary>
-    public void OnGotDamage(Vector3 point, Vector3 normal, RagdollPart damagedPart, Collider collider)
+    public void OnGotDamage(Vector3 point, Vector3 hitVelocity, RagdollPart damagedPart, Collider collider)
     {
         tower.Hit(damagedPart.hitPoints);
 
@@ -148,12 +147,12 @@ public class Thrower: MonoBehaviour
         }
         else if (IndexOf(_handsNames, collider.attachedRigidbody.gameObject.name) != -1)
         {
-            _hitForce = normal * _hitHandForceMultiplier;
+            _hitForce = hitVelocity * _hitHandForceMultiplier;
             _animator.SetTrigger("hit_hand");
         }
         else
         {
-            _hitForce = normal * _hitForceMultiplier;
+            _hitForce = hitVelocity * _hitForceMultiplier;
         }
         
         // Compared by GameObject, so a damagedPart on the head rigidbody counts as a headshot
@@ -253,14 +252,14 @@ public class Thrower: MonoBehaviour
         
         _animator.enabled = false;
 
-        foreach (Ik2D k in GetComponentsInChildren<Ik2D>())
+        foreach (Ik2D ik in GetComponentsInChildren<Ik2D>())
         {
-            Destroy(k);
+            Destroy(ik);
         }
 
-        foreach (Bone2D k in GetComponentsInChildren<Bone2D>())
+        foreach (Bone2D bone in GetComponentsInChildren<Bone2D>())
         {
-            Destroy(k);
+            Destroy(bone);
         }
     }
 
@@ -285,9 +284,9 @@ public class Thrower: MonoBehaviour
             
             var javelinColliders = _javelinToThrow.GetComponents<Collider>();
             
-            foreach (var example in javelinColliders)
+            foreach (var javelinCollider in javelinColliders)
             {
-                IgnoreCollisionWith(example);
+                IgnoreCollisionWith(javelinCollider);
             }
             
             _javelinToThrow.Show();
@@ -340,28 +339,28 @@ public class Thrower: MonoBehaviour
         // min/maxViewAngle.
         a -= Mathf.PI * (transform.localRotation.y > 0 ? -0.5f : 0.5f);
                 
-        float convertRotation = minViewAngle * Mathf.Deg2Rad;
-        float convertMaxRotation = maxViewAngle * Mathf.Deg2Rad;
+        float minAngleRad = minViewAngle * Mathf.Deg2Rad;
+        float maxAngleRad = maxViewAngle * Mathf.Deg2Rad;
 
-        float midAngle = GeomUtils.AngleFrom0ToPi(convertRotation + GeomUtils.DifferenceBetweenAngles(convertMaxRotation, convertRotation) * 0.5f);
+        float midAngle = GeomUtils.AngleFrom0ToPi(minAngleRad + GeomUtils.DifferenceBetweenAngles(maxAngleRad, minAngleRad) * 0.5f);
 
-        float fromDown = GeomUtils.DifferenceBetweenAngles(a, convertRotation);
-        float fromUp = GeomUtils.DifferenceBetweenAngles(convertMaxRotation, a);
+        float fromDown = GeomUtils.DifferenceBetweenAngles(a, minAngleRad);
+        float fromUp = GeomUtils.DifferenceBetweenAngles(maxAngleRad, a);
         float fromMid =  GeomUtils.DifferenceBetweenAngles(midAngle, a);
         
         // Outside both limits means the aim is in the dead zone behind; it snaps to whichever
         // limit is nearer the middle of the range.
         if ((fromDown < 0) && (fromUp < 0)) {
             if (fromMid > 0) {
-                a = convertRotation;
+                a = minAngleRad;
             } else {
-                a = convertMaxRotation;
+                a = maxAngleRad;
             }
         }else if (fromDown < 0)
         {
-            a = convertRotation;
+            a = minAngleRad;
         } else if (fromUp < 0) {
-            a = convertMaxRotation;
+            a = maxAngleRad;
         }
 
         _lastViewAngle = a;
@@ -410,10 +409,10 @@ public class Thrower: MonoBehaviour
             // Reparented to the game manager so the flying spear no longer follows the thrower's
             // hand.
             _javelinToThrow.transform.parent = GameManager.main.transform;
-            float a = Mathf.PI * (transform.localRotation.y > 0 ? -0.5f : 0.5f);
+            float facingOffset = Mathf.PI * (transform.localRotation.y > 0 ? -0.5f : 0.5f);
 
             _javelinToThrow.owner = this;
-            _javelinToThrow.Throw(_lastViewAngle + a, _throwPower);
+            _javelinToThrow.Throw(_lastViewAngle + facingOffset, _throwPower);
             _javelinToThrow = null;
             swooshSound.Play();
             StartCoroutine(MakeReadyToThrow());

@@ -48,14 +48,14 @@ public class Tower: MonoBehaviour
     /// Ignored once at 0 so death is dispatched only once; hit points are clamped to 0 before the
     /// bar tweens, e.g. 100 minus 30 tweens the bar to 0.7 over 0.3 s.
     /// </summary>
-    public void Hit(float hp)
+    public void Hit(float damage)
     {
         if (_hitPoints <= 0)
         {
             return;
         }
         
-        _hitPoints -= hp;
+        _hitPoints -= damage;
         
         if (_hitPoints <= 0)
         {
@@ -104,14 +104,14 @@ public class Tower: MonoBehaviour
         if (isPlayer)
         {
             flag.SetActive(true);
-            if (!(bool) GameSettings.rightHand)
+            if (!GameSettings.rightHand)
             {
                 _thrower.transform.eulerAngles = new Vector3(0, 180f, 0);
             }
         }
         else
         {
-            if ((bool) GameSettings.rightHand)
+            if (GameSettings.rightHand)
             {
                 _thrower.transform.eulerAngles = new Vector3(0, 180f, 0);
             }

@@ -32,7 +32,7 @@ namespace SNLibrary {
           return false;
         }
 
-        IntersititalImplementation(onReturnToGame);
+        InterstitialImplementation(onReturnToGame);
 
         return true;
       }
@@ -40,7 +40,7 @@ namespace SNLibrary {
       return false;
     }
 
-    protected virtual void IntersititalImplementation(Action onReturnToGame) {
+    protected virtual void InterstitialImplementation(Action onReturnToGame) {
     }
   }
 
@@ -50,7 +50,7 @@ namespace SNLibrary {
     public int cpmstarPid = default;
     public int cpmstarSubPid = default;
 
-    protected override void IntersititalImplementation(Action onReturnToGame) {
+    protected override void InterstitialImplementation(Action onReturnToGame) {
       onReturnToGame?.Invoke();
     }
   }

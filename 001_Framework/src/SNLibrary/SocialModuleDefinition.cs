@@ -24,11 +24,11 @@ namespace SNLibrary
 		/// Falls back to the Default entry. If neither key exists, the indexer throws
 		/// KeyNotFoundException.
 		/// </summary>
-		public SocialModule GetPlatformImplementationType(PlatformType platform)
+		public SocialModule GetPlatformImplementation(PlatformType platform)
 		{
-			SocialModule implType;
-			if (networkModuleMap.TryGetValue(platform, out implType))
-				return implType;
+			SocialModule implementation;
+			if (networkModuleMap.TryGetValue(platform, out implementation))
+				return implementation;
 
 			//return the default implementation.
 			return networkModuleMap[PlatformType.Default];

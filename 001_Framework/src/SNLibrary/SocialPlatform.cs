@@ -27,7 +27,7 @@ namespace SNLibrary
 			// runs. Missing or unsupported implementations are skipped.
 			foreach (var module in settings.activeModulesDefinition)
 			{
-				var moduleImpl = module.GetPlatformImplementationType(platformType);
+				var moduleImpl = module.GetPlatformImplementation(platformType);
 
 				if (moduleImpl == null || !moduleImpl.IsSupported)
 					continue;
