@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using BrilaBex;
-using TMPro;
 
 /// <summary>
 /// Coin pack menu: fills in the four pack labels and closes on Escape or Close.

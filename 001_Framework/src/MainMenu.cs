@@ -4,7 +4,6 @@ using Framework.States;
 using Framework.Utils;
 using UnityEngine;
 using UnityEngine.UI;
-using Framework.Audio;
 using Beebyte.Obfuscator;
 using BrilaBex;
 using SNLibrary;
