@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using UnityEngine.Video;
 using Xunit;
 
-// Cross-promotion (issue 13): the ad list, the banner and the popup, with the server's stand-in read through file:// URLs.
+// Cross-promotion: the ad list, the banner and the popup, with the server's stand-in read through file:// URLs.
 public class CrossPromoTests
 {
     static string Media(string file) { return new Uri(Path.Combine(AppContext.BaseDirectory, "CrossPromoServer", file)).AbsoluteUri; }

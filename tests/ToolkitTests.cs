@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// The BrilaBex toolkit's services (issue 12), run through the game's start.
+// The BrilaBex toolkit's services, run through the game's start.
 public class ToolkitTests : IDisposable
 {
     public void Dispose() { Host.DebugBuild = false; }
